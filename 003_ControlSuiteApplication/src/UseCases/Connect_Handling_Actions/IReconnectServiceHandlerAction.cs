@@ -1,0 +1,11 @@
+namespace ControlSuiteApplication.UseCases.Connect_Handling_Actions
+{
+    /// <summary>
+    /// Restores the connection to the instrument.
+    /// </summary>
+    public interface IReconnectServiceHandlerAction
+    {
+        Task ReconnectAsync();
+    }
+
+}

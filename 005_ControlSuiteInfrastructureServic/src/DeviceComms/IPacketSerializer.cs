@@ -1,0 +1,8 @@
+using ControlSuiteInfrastructure.DataStructures;
+
+namespace ControlSuiteInfrastructure.Services.DeviceComms;
+
+public interface IPacketSerializer
+{
+    byte[] SerializeCommandPacket(CommandPacket packet); 
+}

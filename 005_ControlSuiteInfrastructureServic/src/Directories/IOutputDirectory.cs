@@ -1,0 +1,12 @@
+using ValmemexCommon.Idfs.Archive;
+
+namespace ControlSuiteInfrastructure.Services.Directories;
+
+public interface IOutputDirectory
+{
+    string Path { get; }
+    /// <summary>
+    /// This copies the given archive into Path.
+    /// </summary>
+    void CopyArchive(IArchiveFile sourceArchive);
+}
