@@ -190,7 +190,7 @@ namespace IdfsArchiveManager
 
         private static int _handleAdd(List<string> addCommandArguments)
         {
-            if (addCommandArguments[0] == "--handle")
+            if (addCommandArguments.Count > 0 && addCommandArguments[0] == "--handle")
             {
                 try
                 {
