@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using ValmemexCommon.Files;
+using RpsCommon.Files;
 
 namespace ControlSuiteInfrastructure.Services;
 
@@ -10,5 +10,5 @@ public interface IDiContainerConfigurationService
     /// This builds and returns the service provider from the given collection, logging
     /// configuration and file handle service.
     /// </summary>
-    ServiceProvider ConfigureDiContainer(IServiceCollection builder, IConfigurationRoot loggingConfig, IValmemexFileHandleService fileHandleService);
+    ServiceProvider ConfigureDiContainer(IServiceCollection builder, IConfigurationRoot loggingConfig, IRpsFileHandleService fileHandleService);
 }

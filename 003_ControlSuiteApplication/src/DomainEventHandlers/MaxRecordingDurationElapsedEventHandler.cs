@@ -71,6 +71,7 @@ namespace ControlSuiteApplication.DomainEventHandlers
                 _workingDirectoryService.SaveRecordingToOutputDirectory(outputDirectory);
                 _logger.LogInformation($"Saved recording file to output directory at {outputDirectory.Path}");
 
+                _workingDirectoryService.DeleteCurrentRecordingWorkingDirectory();
                 _logger.LogInformation("Deleted recording files from working directory.");
 
                 // Trace analysis is restarted with the current target sample rate.

@@ -81,9 +81,9 @@ namespace ControlSuiteApplication.Services
 						}
 					}
 					break;
-				case RecordingState.Continuing:
-					// Continuing from a non-paused state is treated as a fresh run and clears the
-					// plots; continuing from pause keeps their data.
+				case RecordingState.RecordingInProgress:
+					// Entering RecordingInProgress from a non-paused state is treated as a fresh run
+					// and clears the plots; resuming from pause or a disconnect keeps their data.
 					if (!_isPaused)
 					{
 						foreach (IPlotViewModel plot in _registeredPlots)
@@ -108,31 +108,17 @@ namespace ControlSuiteApplication.Services
 						}
 					}
 					break;
-				case RecordingState.SavingPausedRecording:
+				case RecordingState.RecordingPaused:
 					foreach (IPlotViewModel plot in _plotsToPauseOnPause)
 					{
 						plot.Pause();
 					}
 
 					_isPaused = true;
-					break;
-				case RecordingState.Collection:
-					_isPaused = false;
 					break;
 				// Plots are already paused by the disconnect handler; this only keeps them from
 				// restarting on reconnect until recording continues.
-				case RecordingState.Reconnecting:
-					_isPaused = true;
-					break;
-				case RecordingState.WaitingOnTherapy:
-				case RecordingState.FinishingReconnecting:
-					break;
-				case RecordingState.Therapy:
-					foreach (IPlotViewModel plot in _plotsToPauseOnPause)
-					{
-						plot.Pause();
-					}
-
+				case RecordingState.RecordingDisconnect:
 					_isPaused = true;
 					break;
 			}
@@ -168,8 +154,8 @@ namespace ControlSuiteApplication.Services
 
 		private void _onDeviceSettingsChanged(object sender, DeviceSettings newSettings)
 		{
-			// Settings pushed while saving a paused recording leave the analysis state intact.
-			if (_recordingDetails.CurrentRecordingState == RecordingState.SavingPausedRecording)
+			// Settings pushed while a recording is paused leave the analysis state intact.
+			if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingPaused)
 				return;
 			
 			// Clear old state for any new device setting change, wait for blockades and stuff once connection is established

@@ -68,7 +68,7 @@ namespace ControlSuiteApplication.UseCases
                 _logger.LogInformation("Cancelling current recording...");
                 // State is set first so other listeners treat the recording as being cancelled
                 // before any service stops.
-                _recordingDetails.CurrentRecordingState = RecordingState.CancellingRecording;
+                _recordingDetails.CurrentRecordingState = RecordingState.Cancelling;
                 _recordingDetails.CurrentSessionTimer.StopAndResetTimer();
                 // Writing must stop before the working directory is deleted, or files could still
                 // be written or held open.

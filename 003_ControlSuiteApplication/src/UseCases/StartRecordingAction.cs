@@ -36,7 +36,7 @@ namespace ControlSuiteApplication.UseCases
         /// <summary>
         /// All preconditions must hold: valid details, a known blockade rate, lid closed, and
         /// pressure and voltage reached. Otherwise nothing starts and the state is reset to
-        /// NotStarted.
+        /// NotInRecording.
         /// </summary>
         private async Task _startRecording()
         {
@@ -51,8 +51,8 @@ namespace ControlSuiteApplication.UseCases
 
                 try
                 {
-                    // Marked Starting before any work so the state shows a start is under way.
-                    _recordingDetails.CurrentRecordingState = RecordingState.Starting;
+                    // Marked StartingRecording before any work so the state shows a start is under way.
+                    _recordingDetails.CurrentRecordingState = RecordingState.StartingRecording;
 
                     _logger.LogInformation("Starting new recording...");
 
@@ -110,9 +110,9 @@ namespace ControlSuiteApplication.UseCases
                             await _writeSamplesService.StopAsync();
                         }
 
-                        // The state becomes Error only if stopping the writer succeeds or was not
-                        // needed; if that stop throws, the state stays Starting.
-                        _recordingDetails.CurrentRecordingState = RecordingState.Error;
+                        // The state becomes NotInRecording only if stopping the writer succeeds or was not
+                        // needed; if that stop throws, the state stays StartingRecording.
+                        _recordingDetails.CurrentRecordingState = RecordingState.NotInRecording;
                     }
                     catch(Exception ex2)
                     {
@@ -125,7 +125,7 @@ namespace ControlSuiteApplication.UseCases
             }
             else
             {
-                _recordingDetails.CurrentRecordingState = RecordingState.NotStarted;
+                _recordingDetails.CurrentRecordingState = RecordingState.NotInRecording;
             }
 
             return;

@@ -69,7 +69,7 @@ public class UpdateDeviceSettingsAction : IUpdateDeviceSettingsAction
 
 				_logger.LogInformation($"Telling device to update settings to {stagedAsDeviceSettings.TargetPressure_Pa}Pa, {stagedAsDeviceSettings.TargetSampleRate_Hz}Hz, {stagedAsDeviceSettings.TargetVoltage_mV}mV...");
 
-                await _device.UpdateDeviceSettingsAsync(settings: stagedAsDeviceSettings);
+                await _device.UpdateDeviceSettingsAsync(deviceSettings: stagedAsDeviceSettings);
 
 				_logger.LogInformation("Brirorex device updated its settings.");
 
@@ -120,7 +120,7 @@ public class UpdateDeviceSettingsAction : IUpdateDeviceSettingsAction
                     TargetVoltage_mV = currentUserSetings.TargetVoltage_mV
                 };
 
-                await _device.UpdateDeviceSettingsAsync(settings: settings );
+                await _device.UpdateDeviceSettingsAsync(deviceSettings: settings );
 
                 _logger.LogDebug("Brirorex device updated its settings.");
             }

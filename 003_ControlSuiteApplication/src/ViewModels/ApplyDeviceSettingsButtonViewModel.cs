@@ -21,17 +21,17 @@ namespace ControlSuiteApplication.ViewModels
         private readonly IDevice _device;
 
         /// <summary>
-        /// Ignored while disconnected or failed so the "Disconnected" text set by the connection
+        /// Ignored while disconnected or timed out so the "Disconnected" text set by the connection
         /// handler is not overwritten.
         /// </summary>
         private void _recordingStateChangedHandler(object sender, EventArgs e)
         {
-            if (_device.ConnectionState == ConnectionStatusType.Disconnected || _device.ConnectionState == ConnectionStatusType.Failed)
+            if (_device.ConnectionState == ConnectionStatusType.Disconnected || _device.ConnectionState == ConnectionStatusType.TimedOut)
             {
                 return;
             }
 
-            if (_recordingDetails.CurrentRecordingState == RecordingState.Complete)
+            if (_recordingDetails.CurrentRecordingState == RecordingState.Saving)
             {
                 ButtonText = "Saving...";
                 PropertyChanged?.Invoke(this, new(nameof(ButtonText)));
@@ -92,9 +92,9 @@ namespace ControlSuiteApplication.ViewModels
         private bool _deviceSettingsUpdatable()
         {
             return _stagedDeviceSettings.IsValid && _device.ConnectionState == ConnectionStatusType.Connected && _device.ApsStatus.IsOperational() &&
-                _recordingDetails.CurrentRecordingState != RecordingState.Complete &&
-                _recordingDetails.CurrentRecordingState != RecordingState.Starting &&
-                _recordingDetails.CurrentRecordingState != RecordingState.Running;
+                _recordingDetails.CurrentRecordingState != RecordingState.Saving &&
+                _recordingDetails.CurrentRecordingState != RecordingState.StartingRecording &&
+                _recordingDetails.CurrentRecordingState != RecordingState.RecordingInProgress;
         }
 
         private void _apsStatusChangedHandler(object sender, ApsStatusCodes apsStatus)

@@ -41,8 +41,8 @@ public class ApsStatusViewModel : IDeviceStatusViewModel
         switch (_device.ApsStatus)
         {
             case ControlSuiteDomain.Enums.ApsStatusCodes.Active: 
-            case ControlSuiteDomain.Enums.ApsStatusCodes.Operational: 
-            case ControlSuiteDomain.Enums.ApsStatusCodes.Overridden:
+            case ControlSuiteDomain.Enums.ApsStatusCodes.Standby: 
+            case ControlSuiteDomain.Enums.ApsStatusCodes.MovingHome:
                 // The running states only count as success once the status service reports that
                 // pressure has been reached. Until then they show "Adjusting" with the calibrating
                 // colour.
@@ -62,7 +62,7 @@ public class ApsStatusViewModel : IDeviceStatusViewModel
                 Status = Status.Calibrating;
                 StatusText = "Calibrating";
                 break;
-            case ControlSuiteDomain.Enums.ApsStatusCodes.Fault:
+            case ControlSuiteDomain.Enums.ApsStatusCodes.Error:
                 Status = Status.Error;
                 StatusText = "Error";
                 break;
@@ -70,7 +70,7 @@ public class ApsStatusViewModel : IDeviceStatusViewModel
                 Status = Status.Leak;
                 StatusText = "Leak";
                 break;
-            case ControlSuiteDomain.Enums.ApsStatusCodes.Inactive:
+            case ControlSuiteDomain.Enums.ApsStatusCodes.Uninitialised:
             // Any status code not listed here falls back to inactive, so a new status code shows
             // as "Inactive" until it is mapped.
             default:
@@ -108,13 +108,13 @@ public class ApsStatusViewModel : IDeviceStatusViewModel
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StatusText)));
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Status)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSuccess)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsFailed)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsDisconnected)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsCalibrating)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsLeak)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsError)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsGrey)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsRed)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsSuccess)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsFailed)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsDisconnected)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsCalibrating)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsLeak)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsError)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsGrey)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsRed)));
     }
 }

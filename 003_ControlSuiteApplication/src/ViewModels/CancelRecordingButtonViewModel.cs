@@ -7,7 +7,7 @@ using System.Windows.Input;
 namespace ControlSuiteApplication.ViewModels
 {
     /// <summary>
-    /// Cancel is enabled only while the state is Recording or IsPaused. It starts out disabled.
+    /// Cancel is enabled only while the state is RecordingInProgress or RecordingPaused. It starts out disabled.
     /// </summary>
     public class CancelRecordingButtonViewModel : IBrirorexImageButtonViewModel
     {
@@ -63,10 +63,10 @@ namespace ControlSuiteApplication.ViewModels
         {
             switch (_recordingDetails.CurrentRecordingState)
             {
-                case ControlSuiteDomain.Enums.RecordingState.Recording:
+                case ControlSuiteDomain.Enums.RecordingState.RecordingInProgress:
                     IsEnabled = true;
                     break;
-                case ControlSuiteDomain.Enums.RecordingState.IsPaused:
+                case ControlSuiteDomain.Enums.RecordingState.RecordingPaused:
                     IsEnabled = true;
                     break;
                 case ControlSuiteDomain.Enums.RecordingState.Saving:
@@ -75,7 +75,7 @@ namespace ControlSuiteApplication.ViewModels
                 case ControlSuiteDomain.Enums.RecordingState.Cancelling:
                     IsEnabled = false;
                     break;
-                case ControlSuiteDomain.Enums.RecordingState.NotRecording:
+                case ControlSuiteDomain.Enums.RecordingState.NotInRecording:
                     IsEnabled = false;
                     break;
             }

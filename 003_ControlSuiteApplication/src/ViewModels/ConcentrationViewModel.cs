@@ -52,11 +52,11 @@ public class ConcentrationViewModel : IRecordingDetailsNumericUpDownViewModel
             // from IsValid alone.
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValid)));
 
-            // Errors show only in Idle; during or after a run the field stays quiet even when
+            // Errors show only in NotInRecording; during or after a run the field stays quiet even when
             // invalid.
             IsValidationVisible = IsEnabled
                 && !IsValid
-                && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+                && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
 
             PropertyChanged?.Invoke(
                 this,
@@ -109,7 +109,7 @@ public class ConcentrationViewModel : IRecordingDetailsNumericUpDownViewModel
 
         IsValidationVisible = IsEnabled
             && !IsValid
-            && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+            && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
 
         PropertyChanged?.Invoke(
             this,
@@ -122,17 +122,18 @@ public class ConcentrationViewModel : IRecordingDetailsNumericUpDownViewModel
         object? sender,
         EventArgs e)
     {
-        // Idle and any unlisted state keep the last IsEnabled, which the slider handler decides.
+        // Any unlisted state keeps the last IsEnabled, which the slider handler decides.
         switch (_recordingDetails.CurrentRecordingState)
         {
-            case RecordingState.Paused:
-                // Paused reopens the field only when it is not in sample mode.
+            case RecordingState.NotInRecording:
+            case RecordingState.RecordingPaused:
+                // NotInRecording and RecordingPaused reopen the field only when it is not in sample mode.
                 IsEnabled = !_recordingDetails.IsSampleSelected;
                 break;
 
-            case RecordingState.Flushing:
-            case RecordingState.Recording:
-            case RecordingState.TimedOut:
+            case RecordingState.Saving:
+            case RecordingState.RecordingInProgress:
+            case RecordingState.RecordingDisconnect:
                 IsEnabled = false;
                 break;
         }
@@ -141,7 +142,7 @@ public class ConcentrationViewModel : IRecordingDetailsNumericUpDownViewModel
 
         IsValidationVisible = IsEnabled
             && !IsValid
-            && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+            && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
 
         PropertyChanged?.Invoke(
             this,

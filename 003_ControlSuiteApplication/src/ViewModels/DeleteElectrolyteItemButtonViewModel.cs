@@ -1,8 +1,6 @@
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using ControlSuiteInfrastructure.Repositories.Application;
-using ControlSuiteDomain.Entities.Ui;
 using ControlSuiteDomain.Services.Users;
 using ReactiveUI;
 

@@ -51,11 +51,11 @@ public class DeviceConnectedViewModel : IDeviceStatusViewModel
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StatusText)));
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Status)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSuccess)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsFailed)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsDisconnected)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsCalibrating)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsLeak)));
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsGrey)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsSuccess)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsFailed)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsDisconnected)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsCalibrating)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsLeak)));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDeviceStatusViewModel.IsGrey)));
     }
 }

@@ -2,7 +2,6 @@ using ControlSuiteApplication.UseCases;
 using ControlSuiteDomain.Entities;
 using ControlSuiteDomain.Entities.Device;
 using ControlSuiteDomain.Entities.Recordings;
-using DraroBex.Behaviours;
 using ReactiveUI;
 
 namespace ControlSuiteApplication.ViewModels

@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using ControlSuiteDomain.Entities.Device;
 using ControlSuiteDomain.ValueObjects;
-using DraroBex.Behaviours;
 using ReactiveUI;
 
 namespace ControlSuiteApplication.ViewModels

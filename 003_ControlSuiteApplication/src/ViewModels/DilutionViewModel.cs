@@ -49,7 +49,7 @@ public class DilutionViewModel : IRecordingDetailsNumericUpDownViewModel
 
             IsValidationVisible = IsEnabled
                 && !IsValid
-                && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+                && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
 
             PropertyChanged?.Invoke(
                 this,
@@ -82,16 +82,17 @@ public class DilutionViewModel : IRecordingDetailsNumericUpDownViewModel
 
     private void RecordingStateChanged(object? sender, EventArgs e)
     {
-        // Idle and unlisted states leave IsEnabled unchanged.
+        // Unlisted states leave IsEnabled unchanged.
         switch (_recordingDetails.CurrentRecordingState)
         {
-            case RecordingState.Paused:
+            case RecordingState.NotInRecording:
+            case RecordingState.RecordingPaused:
                 IsEnabled = true;
                 break;
 
-            case RecordingState.Flushing:
-            case RecordingState.Recording:
-            case RecordingState.TimedOut:
+            case RecordingState.Saving:
+            case RecordingState.RecordingInProgress:
+            case RecordingState.RecordingDisconnect:
                 IsEnabled = false;
                 break;
         }
@@ -100,7 +101,7 @@ public class DilutionViewModel : IRecordingDetailsNumericUpDownViewModel
         
         IsValidationVisible = IsEnabled
             && !IsValid
-            && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+            && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
 
         PropertyChanged?.Invoke(
             this,

@@ -145,14 +145,13 @@ namespace ControlSuiteApplication.ViewModels
         {
             switch (_recordingDetails.CurrentRecordingState)
             {
-                // Editing is only allowed in PendingSave. Any other state disables the control,
-                // and unlisted states keep the current value.
-                case RecordingState.PendingSave:
+                // Editing is allowed again once no recording is in progress. Saving and
+                // RecordingInProgress disable the control, and unlisted states keep the current value.
+                case RecordingState.NotInRecording:
                     IsEnabled = true;
                     break;
 
-                case RecordingState.Stopped:
-                case RecordingState.Recording:
+                case RecordingState.RecordingInProgress:
                 case RecordingState.Saving:
                     IsEnabled = false;
                     break;

@@ -3,7 +3,6 @@
 using System.ComponentModel;
 using ControlSuiteDomain.Entities.Recordings;
 using ControlSuiteDomain.Enums;
-using ControlSuiteInfrastructure.Repositories.Application;
 
 #endregion
 
@@ -41,17 +40,18 @@ public class ElectrolyteTypeViewModel : IRecordingDetailsElectrolyteTypeComboBox
 
     private void RecordingStateChanged(object? sender, EventArgs e)
     {
-        // States not listed here, including Idle, leave IsEnabled as it was, so the field stays
-        // locked until a Paused state arrives.
+        // States not listed here leave IsEnabled as it was, so the field stays locked until the
+        // recording is paused or ends.
         switch (_recordingDetails.CurrentRecordingState)
         {
-            case RecordingState.Paused:
+            case RecordingState.NotInRecording:
+            case RecordingState.RecordingPaused:
                 IsEnabled = true;
                 break;
 
-            case RecordingState.Flushing:
-            case RecordingState.Recording:
-            case RecordingState.TimedOut:
+            case RecordingState.Saving:
+            case RecordingState.RecordingInProgress:
+            case RecordingState.RecordingDisconnect:
                 IsEnabled = false;
                 break;
         }

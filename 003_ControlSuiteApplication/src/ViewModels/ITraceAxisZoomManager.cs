@@ -8,7 +8,7 @@ namespace ControlSuiteApplication.ViewModels
         double XZoom { get; }
         double YZoom { get; }
         /// <summary>
-        /// Raised with the zoom levels from before and after the change.
+        /// Raised with the axis whose zoom level changed.
         /// </summary>
         event EventHandler<ZoomChangeEventArgs>? ZoomChanged;
         void ResetZoom();
@@ -19,27 +19,5 @@ namespace ControlSuiteApplication.ViewModels
         bool ZoomOutXAxis();
         bool ZoomInYAxis();
         bool ZoomOutYAxis();
-    }
-
-    /// <summary>
-    /// Event container for a zoom change
-    /// </summary>
-    public readonly struct ZoomChangeEventArgs
-    {
-        public double OldXZoom { get; }
-        public double OldYZoom { get; }
-        public double NewXZoom { get; }
-        public double NewYZoom { get; }
-
-        /// <summary>
-        /// Immutable, so handlers cannot change the values that other handlers receive.
-        /// </summary>
-        public ZoomChangeEventArgs(double oldXZoom, double oldYZoom, double newXZoom, double newYZoom)
-        {
-            OldXZoom = oldXZoom;
-            OldYZoom = oldYZoom;
-            NewXZoom = newXZoom;
-            NewYZoom = newYZoom;
-        }
     }
 }

@@ -31,8 +31,8 @@ namespace ControlSuiteApplication.ViewModels
                 IsValid = _recordingDetailsValidityChecker.ValidateInvestigationName(value);
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValid)));
                 // The warning shows only while the box is editable, the text is invalid and the
-                // state is Idle; in any other state it stays hidden even for invalid text.
-                IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+                // state is NotInRecording; in any other state it stays hidden even for invalid text.
+                IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValidationVisible)));
                 _recordingDetails.InvestigationName = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TextBoxText)));
@@ -54,7 +54,7 @@ namespace ControlSuiteApplication.ViewModels
         }
 
         /// <summary>
-        /// Locks the box from Loading to paused and unlocks it on NotRecording. Other states keep
+        /// Locks the box from StartingRecording to RecordingPaused and unlocks it on NotInRecording. Other states keep
         /// the current IsEnabled, then the warning is worked out again.
         /// </summary>
         private void RecordingStateChanged(object? sender, EventArgs e)
@@ -62,16 +62,16 @@ namespace ControlSuiteApplication.ViewModels
 
             switch (_recordingDetails.CurrentRecordingState)
             {
-                case (RecordingState.NotRecording):
+                case (RecordingState.NotInRecording):
                     IsEnabled = true; break;
-                case (RecordingState.Loading):
-                case (RecordingState.Recording):
-                case (RecordingState.IsPaused):
+                case (RecordingState.StartingRecording):
+                case (RecordingState.RecordingInProgress):
+                case (RecordingState.RecordingPaused):
                     IsEnabled = false; break;
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEnabled)));
 
-            IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+            IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValidationVisible)));
         }
     }

@@ -28,8 +28,8 @@ namespace ControlSuiteApplication.ViewModels
                 // Validity is checked before the value is written to the shared details.
                 IsValid = _recordingDetailsValidityChecker.ValidateNanoporeId(value);
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValid)));
-                // The warning needs an editable box, invalid text and the Idle state all at once.
-                IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+                // The warning needs an editable box, invalid text and the NotInRecording state all at once.
+                IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValidationVisible)));
                 _recordingDetails.NanoporeId = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TextBoxText)));
@@ -52,23 +52,23 @@ namespace ControlSuiteApplication.ViewModels
         }
 
         /// <summary>
-        /// Editing is blocked from Loading to paused. States not listed leave IsEnabled unchanged.
+        /// Editing is blocked from StartingRecording to RecordingPaused. States not listed leave IsEnabled unchanged.
         /// </summary>
         private void RecordingStateChanged(object? sender, EventArgs e)
         {
 
             switch (_recordingDetails.CurrentRecordingState)
             {
-                case (RecordingState.NotRecording):
+                case (RecordingState.NotInRecording):
                     IsEnabled = true; break;
-                case (RecordingState.Loading):
-                case (RecordingState.Recording):
-                case (RecordingState.IsPaused):
+                case (RecordingState.StartingRecording):
+                case (RecordingState.RecordingInProgress):
+                case (RecordingState.RecordingPaused):
                     IsEnabled = false; break;
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEnabled)));
 
-            IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+            IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValidationVisible)));
         }
     }

@@ -65,7 +65,7 @@ public class ParticleSizeViewModel : IRecordingDetailsNumericUpDownViewModel
 
             IsValidationVisible = IsEnabled
                 && !IsValid
-                && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+                && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
 
             PropertyChanged?.Invoke(
                 this,
@@ -115,7 +115,7 @@ public class ParticleSizeViewModel : IRecordingDetailsNumericUpDownViewModel
 
         IsValidationVisible = IsEnabled
             && !IsValid
-            && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+            && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
 
         PropertyChanged?.Invoke(
             this,
@@ -128,17 +128,18 @@ public class ParticleSizeViewModel : IRecordingDetailsNumericUpDownViewModel
         object? sender,
         EventArgs e)
     {
-        // Idle and unlisted states keep the IsEnabled chosen by the slider handler.
+        // Unlisted states keep the IsEnabled chosen by the slider handler.
         switch (_recordingDetails.CurrentRecordingState)
         {
-            case RecordingState.Paused:
-                // Paused reopens the field only outside sample mode.
+            case RecordingState.NotInRecording:
+            case RecordingState.RecordingPaused:
+                // NotInRecording and RecordingPaused reopen the field only outside sample mode.
                 IsEnabled = !_recordingDetails.IsSampleSelected;
                 break;
 
-            case RecordingState.Flushing:
-            case RecordingState.Recording:
-            case RecordingState.TimedOut:
+            case RecordingState.Saving:
+            case RecordingState.RecordingInProgress:
+            case RecordingState.RecordingDisconnect:
                 IsEnabled = false;
                 break;
         }
@@ -147,7 +148,7 @@ public class ParticleSizeViewModel : IRecordingDetailsNumericUpDownViewModel
         
         IsValidationVisible = IsEnabled
             && !IsValid
-            && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+            && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
 
         PropertyChanged?.Invoke(
             this,

@@ -30,8 +30,8 @@ public class RecordingDetailsDirectoryBoxViewModel : IRecordingDetailsDirectoryB
         {
             var selectedPath = await _windowManager.OpenFolderDirectoryPickerAsync();
 
-            // An empty result is treated as a cancelled dialog and keeps the previous path.
-            if (selectedPath != "")
+            // A null or empty result is treated as a cancelled dialog and keeps the previous path.
+            if (!string.IsNullOrEmpty(selectedPath))
             {
                 DirectoryPath = selectedPath;
             }
@@ -75,16 +75,17 @@ public class RecordingDetailsDirectoryBoxViewModel : IRecordingDetailsDirectoryB
         object? sender,
         EventArgs e)
     {
-        // Idle and unlisted states leave IsEnabled unchanged.
+        // Unlisted states leave IsEnabled unchanged.
         switch (_recordingDetails.CurrentRecordingState)
         {
-            case RecordingState.Paused:
+            case RecordingState.NotInRecording:
+            case RecordingState.RecordingPaused:
                 IsEnabled = true;
                 break;
 
-            case RecordingState.Flushing:
-            case RecordingState.Recording:
-            case RecordingState.TimedOut:
+            case RecordingState.Saving:
+            case RecordingState.RecordingInProgress:
+            case RecordingState.RecordingDisconnect:
                 IsEnabled = false;
                 break;
         }

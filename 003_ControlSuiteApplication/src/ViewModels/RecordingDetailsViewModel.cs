@@ -1,10 +1,7 @@
-using ControlSuiteDomain.Entities.Classes;
 using ControlSuiteDomain.Entities.Device;
 using ControlSuiteDomain.Entities.Recordings;
 using ControlSuiteDomain.Enums;
-using ControlSuiteDomain.Models;
 using System.ComponentModel;
-using ControlSuiteInfrastructure.Repositories.Application;
 
 namespace ControlSuiteApplication.ViewModels;
 
@@ -105,9 +102,9 @@ public class RecordingDetailsViewModel : IRecordingDetailsViewModel
             return;
         }
 
-        // Outside Idle, field changes do not touch the summary; it is rebuilt when the state
-        // returns to Idle.
-        if (_recordingDetails.CurrentRecordingState != RecordingState.Idle)
+        // Outside NotInRecording, field changes do not touch the summary; it is rebuilt when the state
+        // returns to NotInRecording.
+        if (_recordingDetails.CurrentRecordingState != RecordingState.NotInRecording)
         {
             return;
         }
@@ -138,10 +135,10 @@ public class RecordingDetailsViewModel : IRecordingDetailsViewModel
 
     private void _onRecordingStateChanged(object? sender, EventArgs e)
     {
-        if (_recordingDetails.CurrentRecordingState == RecordingState.Idle)
+        if (_recordingDetails.CurrentRecordingState == RecordingState.NotInRecording)
         {
             var invalidFields = _countInvalidFields();
-            // On entering Idle with invalid fields the summary is shown and the failure count
+            // On entering NotInRecording with invalid fields the summary is shown and the failure count
             // rises by one per such transition.
             if (invalidFields > 0)
             {
@@ -156,7 +153,7 @@ public class RecordingDetailsViewModel : IRecordingDetailsViewModel
         }
         else
         {
-            // Any non-Idle state hides the summary.
+            // Any non-NotInRecording state hides the summary.
             IsValidationVisible = false;
         }
 
@@ -166,12 +163,10 @@ public class RecordingDetailsViewModel : IRecordingDetailsViewModel
                 nameof(IRecordingDetailsFieldViewModel.IsValidationVisible))
         );
 
-        // OffsetOptimising counts as a run here although the field view models do not lock for it.
         IsRecordingInProgress = _recordingDetails.CurrentRecordingState
-            is RecordingState.Recording
-            or RecordingState.Flushing
-            or RecordingState.OffsetOptimising
-            or RecordingState.TimedOut;
+            is RecordingState.RecordingInProgress
+            or RecordingState.Saving
+            or RecordingState.RecordingDisconnect;
 
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsRecordingInProgress)));
     }

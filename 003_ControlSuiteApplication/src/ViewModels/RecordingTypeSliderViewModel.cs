@@ -63,11 +63,11 @@ namespace ControlSuiteApplication.ViewModels
         {
             switch(_recordingDetails.CurrentRecordingState)
             {
-                case (RecordingState.NotRecording):
+                case (RecordingState.NotInRecording):
                     IsEnabled = true; break;
-                case (RecordingState.Recording):
+                case (RecordingState.RecordingInProgress):
                     IsEnabled = false; break;
-                case (RecordingState.IsPaused):
+                case (RecordingState.RecordingPaused):
                     IsEnabled = false; break;
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEnabled)));

@@ -37,20 +37,20 @@ namespace ControlSuiteApplication.ViewModels
         {
             switch (_recordingDetails.CurrentRecordingState)
             {
-                // Complete stops the indicator but keeps the last elapsed time shown.
-                case RecordingState.Complete:
+                // Saving stops the indicator but keeps the last elapsed time shown.
+                case RecordingState.Saving:
                     IsActive = false;
                     IsPaused = false;
                     break;
-                case RecordingState.Starting:
+                case RecordingState.StartingRecording:
                     IsActive = true;
                     IsPaused = false;
                     break;
-                case RecordingState.Running:
+                case RecordingState.RecordingInProgress:
                     IsActive = true;
                     IsPaused = false;
                     break;
-                case RecordingState.Paused:
+                case RecordingState.RecordingPaused:
                     IsActive = false;
                     IsPaused = true;
                     break;

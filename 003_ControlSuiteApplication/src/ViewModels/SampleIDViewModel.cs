@@ -30,7 +30,7 @@ namespace ControlSuiteApplication.ViewModels
                 // text.
                 IsValid = _recordingDetailsValidityChecker.ValidateSampleId(value);
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValid)));
-                IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+                IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValidationVisible)));
                 _recordingDetails.SampleId = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TextBoxText)));
@@ -59,7 +59,7 @@ namespace ControlSuiteApplication.ViewModels
         }
 
         /// <summary>
-        /// On NotRecording the warning is cleared first, but it is worked out again just below, so
+        /// On NotInRecording the warning is cleared first, but it is worked out again just below, so
         /// that final result is what counts.
         /// </summary>
         private void RecordingStateChanged(object? sender, EventArgs e)
@@ -67,19 +67,19 @@ namespace ControlSuiteApplication.ViewModels
 
             switch (_recordingDetails.CurrentRecordingState)
             {
-                case (RecordingState.NotRecording):
+                case (RecordingState.NotInRecording):
                     IsEnabled = true; 
                     IsValidationVisible = false;
                     break;
-                case (RecordingState.Loading):
-                case (RecordingState.Recording):
-                case (RecordingState.IsPaused):
+                case (RecordingState.StartingRecording):
+                case (RecordingState.RecordingInProgress):
+                case (RecordingState.RecordingPaused):
                     IsEnabled = false; 
                     break;
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEnabled)));
 
-            IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.Idle;
+            IsValidationVisible = IsEnabled && !IsValid && _recordingDetails.CurrentRecordingState == RecordingState.NotInRecording;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValidationVisible)));
         }
 

@@ -5,7 +5,6 @@ using ControlSuiteDomain.Entities;
 using ControlSuiteDomain.Entities.Device;
 using ControlSuiteDomain.Entities.Recordings;
 using ControlSuiteDomain.Enums;
-using DraroBex.Behaviours;
 using ReactiveUI;
 
 namespace ControlSuiteApplication.ViewModels
@@ -26,16 +25,16 @@ namespace ControlSuiteApplication.ViewModels
             // Unlisted states, such as Starting, leave the enabled state unchanged.
             switch (_recordingDetails.CurrentRecordingState)
             {
-                case RecordingState.Paused:
+                case RecordingState.RecordingPaused:
                     IsEnabled = true;
                     PropertyChanged?.Invoke(this, new(nameof(IsEnabled)));
                     break;
-                case RecordingState.Running:
-                case RecordingState.Complete:
+                case RecordingState.RecordingInProgress:
+                case RecordingState.Saving:
                     IsEnabled = false;
                     PropertyChanged?.Invoke(this, new(nameof(IsEnabled)));
                     break;
-                case RecordingState.AwaitingUserInput:
+                case RecordingState.NotInRecording:
                     IsEnabled = true;
                     PropertyChanged?.Invoke(this, new(nameof(IsEnabled)));
                     break;

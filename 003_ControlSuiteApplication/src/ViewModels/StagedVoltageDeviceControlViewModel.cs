@@ -24,13 +24,13 @@ namespace ControlSuiteApplication.ViewModels
         {
             switch (_recordingDetails.CurrentRecordingState)
             {
-                case RecordingState.Paused:
-                case RecordingState.AwaitingUserInput:
+                case RecordingState.RecordingPaused:
+                case RecordingState.NotInRecording:
                     IsEnabled = true;
                     PropertyChanged?.Invoke(this, new(nameof(IsEnabled)));
                     break;
-                case RecordingState.Running:
-                case RecordingState.Complete:
+                case RecordingState.RecordingInProgress:
+                case RecordingState.Saving:
                     IsEnabled = false;
                     PropertyChanged?.Invoke(this, new(nameof(IsEnabled)));
                     break;

@@ -39,7 +39,7 @@ namespace ControlSuiteApplication.ViewModels
         }
         private void _setIsEnabled()
         {
-            if(_recordingDetails.CurrentRecordingState == RecordingState.NotRecording) //Start Recording
+            if(_recordingDetails.CurrentRecordingState == RecordingState.NotInRecording) //Start Recording
             {
                 // Start needs a connected device, a closed lid, a working APS, a known blockade
                 // rate, and pressure and voltage both reached. If any one is missing, the button
@@ -57,7 +57,7 @@ namespace ControlSuiteApplication.ViewModels
             {
                 IsEnabled = false;
             }
-            else if (_recordingDetails.CurrentRecordingState == RecordingState.Paused)
+            else if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingPaused)
             {
                 IsEnabled = true;
             }
@@ -75,13 +75,13 @@ namespace ControlSuiteApplication.ViewModels
         {
             switch (_recordingDetails.CurrentRecordingState)
             {
-                case (RecordingState.NotRecording):
+                case (RecordingState.NotInRecording):
                     BecomeStartRecordingButton();
                     break;
-                case (RecordingState.Recording):
+                case (RecordingState.RecordingInProgress):
                     BecomeStopRecordingButton();
                     break;
-                case (RecordingState.IsPaused):
+                case (RecordingState.RecordingPaused):
                     BecomeStopRecordingButton();
                     break;
                 case (RecordingState.Saving):
@@ -89,9 +89,6 @@ namespace ControlSuiteApplication.ViewModels
                     break;
                 case (RecordingState.Cancelling):
                     BecomeCancellingButton();
-                    break;
-                case (RecordingState.Paused):
-                    BecomeStopRecordingButton();
                     break;
             }
         }

@@ -71,23 +71,24 @@ public class TopBannerViewModel : ITopBannerViewModel
     public IBrirorexTextButtonViewModel StartStopButtonViewModel { get; }
 
     /// <summary>
-    /// Only the states where a recording is actively under way count as recording. Stopping,
-    /// Processing and later states count as not recording, as does any unlisted state.
+    /// Only the states where a recording is under way (from StartingRecording until it is saved or
+    /// cancelled, paused ones included) count as recording. NotInRecording counts as not
+    /// recording, as does any unlisted state.
     /// </summary>
     public void _currentStateChangedEventHandler(object sender, EventArgs e)
     {
         switch (_recordingDetails.CurrentRecordingState)
         {
-            case RecordingState.Starting:
+            case RecordingState.StartingRecording:
             case RecordingState.Saving:
-            case RecordingState.Normalizing:
+            case RecordingState.RecordingInProgress:
+            case RecordingState.RecordingPaused:
+            case RecordingState.RecordingLidOpen:
+            case RecordingState.RecordingDisconnect:
+            case RecordingState.Cancelling:
             IsRecording = true;
             break;
-            case RecordingState.Idle:
-            case RecordingState.Stopping:
-            case RecordingState.Processing:
-            case RecordingState.FinishedSaving:
-            case RecordingState.Failed:
+            case RecordingState.NotInRecording:
             default:
             IsRecording = false;
             break;

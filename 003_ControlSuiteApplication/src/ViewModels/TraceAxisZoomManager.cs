@@ -32,22 +32,22 @@ namespace ControlSuiteApplication.ViewModels
             // X goes from 0.1 to 60 and starts at 10, changing by a factor of 2. Y goes from 0.01
             // to 100 and starts at 2.
             _xZoom = new AxisZoomState(
-                baseLevel: 10,
+                initialLevel: 10,
                 minLevel: 0.1,
                 maxLevel: 60,
-                zoomChangeRate: 2
+                zoomFactor: 2
             );
 
-            OnZoomChanged(Axis.XAxis);
+            OnZoomChanged(Axis.X);
 
             _yZoom = new AxisZoomState(
-                baseLevel: 2,
+                initialLevel: 2,
                 minLevel: 0.01,
                 maxLevel: 100,
-                zoomChangeRate: 2
+                zoomFactor: 2
             );
 
-            OnZoomChanged(Axis.YAxis);
+            OnZoomChanged(Axis.Y);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace ControlSuiteApplication.ViewModels
         {
             if (_xZoom.ZoomIn())
             {
-                OnZoomChanged(Axis.XAxis);
+                OnZoomChanged(Axis.X);
                 return true;
             }
             else
@@ -71,7 +71,7 @@ namespace ControlSuiteApplication.ViewModels
         {
             if (_xZoom.ZoomOut())
             {
-                OnZoomChanged(Axis.XAxis);
+                OnZoomChanged(Axis.X);
                 return true;
             }
             else
@@ -84,7 +84,7 @@ namespace ControlSuiteApplication.ViewModels
         {
             if (_yZoom.ZoomIn())
             {
-                OnZoomChanged(Axis.YAxis);
+                OnZoomChanged(Axis.Y);
                 return true;
             }
             else
@@ -96,7 +96,7 @@ namespace ControlSuiteApplication.ViewModels
         {
             if (_yZoom.ZoomOut())
             {
-                OnZoomChanged(Axis.YAxis);
+                OnZoomChanged(Axis.Y);
                 return true;
             }
             else

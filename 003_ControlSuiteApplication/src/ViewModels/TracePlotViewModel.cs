@@ -91,14 +91,14 @@ namespace ControlSuiteApplication.ViewModels
 
         private void ZoomChangedHandler(object? sender, ZoomChangeEventArgs e)
         {
-            if (e.Axis == Axis.XAxis)
+            if (e.Axis == Axis.X)
             {
                 // An X zoom changes how many seconds are shown, so the buffer is resized for rate
                 // times zoom before the view rescales.
                 _plotBuffer.Resize(_device.DeviceSettings.TargetSampleRate_Hz, _zoomManager.XZoom);
                 XAxisRescaleRequired?.Invoke(this, EventArgs.Empty);
             }
-            else if (e.Axis == Axis.YAxis)
+            else if (e.Axis == Axis.Y)
             {
                 // A Y zoom re-centres the view on the tracker's current baseline, even while the
                 // tracker is not settled.
@@ -113,7 +113,7 @@ namespace ControlSuiteApplication.ViewModels
         private void DeviceSettingsChanged(object? sender, DeviceSettings newSettings)
         {
             // Ignore this while a recording is in progress
-            if (_recordingDetails.CurrentRecordingState == RecordingState.Recording)
+            if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingInProgress)
                 return;
 
             // As the sample rate has changed, the plot buffer needs to be redimensioned
@@ -162,7 +162,7 @@ namespace ControlSuiteApplication.ViewModels
             _traceTrackingManager.RescaleRequired += (s, baseline) =>
             {
                 // Ignore rescale requests while a recording is in progress
-                if (_recordingDetails.CurrentRecordingState == RecordingState.Recording)
+                if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingInProgress)
                 return;
 
                 YAxisRescaleRequired?.Invoke(this, baseline);
@@ -217,7 +217,7 @@ namespace ControlSuiteApplication.ViewModels
         public void Reset()
         {
             // Don't Reset if recording is in progress, as the graph will destroy saved data
-            if (_recordingDetails.CurrentRecordingState != RecordingState.Recording)
+            if (_recordingDetails.CurrentRecordingState != RecordingState.RecordingInProgress)
             {
                 // The order matters: clear the buffer, restart the tracker in the deviated state,
                 // then tell the view to resize and rescale. The Y rescale uses 0 because the

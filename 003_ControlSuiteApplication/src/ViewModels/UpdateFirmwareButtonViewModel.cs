@@ -43,9 +43,6 @@ namespace ControlSuiteApplication.ViewModels
                 case ControlSuiteDomain.ValueObjects.ConnectionStatusType.Connected:
                     IsEnabled = true;
                     break;
-                case ControlSuiteDomain.ValueObjects.ConnectionStatusType.Connecting:
-                    IsEnabled = false;
-                    break;
                 case ControlSuiteDomain.ValueObjects.ConnectionStatusType.Disconnected:
                     IsEnabled = false;
                     break;
@@ -81,7 +78,7 @@ namespace ControlSuiteApplication.ViewModels
         }
 
         /// <summary>
-        /// Paused, IsPaused, NotRecording and other states allow an update, as long as the device
+        /// RecordingPaused, NotInRecording and other states allow an update, as long as the device
         /// is connected.
         /// </summary>
         private bool _deviceSettingsUpdatable()
@@ -89,8 +86,8 @@ namespace ControlSuiteApplication.ViewModels
 			return
 				_device.ConnectionState == ControlSuiteDomain.ValueObjects.ConnectionStatusType.Connected &&
 				_recordingDetails.CurrentRecordingState != ControlSuiteDomain.Enums.RecordingState.Saving &&
-				_recordingDetails.CurrentRecordingState != ControlSuiteDomain.Enums.RecordingState.Loading &&
-				_recordingDetails.CurrentRecordingState != ControlSuiteDomain.Enums.RecordingState.Recording;
+				_recordingDetails.CurrentRecordingState != ControlSuiteDomain.Enums.RecordingState.StartingRecording &&
+				_recordingDetails.CurrentRecordingState != ControlSuiteDomain.Enums.RecordingState.RecordingInProgress;
 		}
 
 		private void _recordingStateChangedHandler(object? sender, EventArgs e)

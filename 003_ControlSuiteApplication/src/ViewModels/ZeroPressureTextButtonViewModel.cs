@@ -18,13 +18,12 @@ public class ZeroPressureTextButtonViewModel : IBrirorexTextButtonViewModel
     private void _setIsEnabled()
     {
         // The zero-pressure action is only allowed while the device is connected, the pressure
-        // system is operational, and no recording is starting, saving or stopping. Idle,
-        // Processing and Normalizing are the allowed states.
+        // system is operational, and no recording is starting, saving or stopping. NotInRecording and
+        // RecordingInProgress are the allowed states.
         IsEnabled = _device.ConnectionState == ConnectionStatusType.Connected &&
                     _device.ApsStatus.IsOperational() &&
-                    (_recordingDetails.CurrentRecordingState == RecordingState.Processing ||
-                     _recordingDetails.CurrentRecordingState == RecordingState.Idle ||
-                     _recordingDetails.CurrentRecordingState == RecordingState.Normalizing);
+                    (_recordingDetails.CurrentRecordingState == RecordingState.NotInRecording ||
+                     _recordingDetails.CurrentRecordingState == RecordingState.RecordingInProgress);
 
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEnabled)));
     }

@@ -4,7 +4,6 @@ using ControlSuiteDomain.Services;
 using ControlSuiteDomain.ValueObjects;
 using ControlSuiteInfrastructure.DataStructures;
 using ControlSuiteInfrastructure.Services.FirmwareUpdates;
-using ControlSuiteInfrastructure.ValueObjects.DeviceValueObjects;
 using Microsoft.Extensions.Logging;
 using RpsCommonDomain.TraceAnalysis.Helpers;
 using System;

@@ -1,5 +1,4 @@
 using ControlSuiteInfrastructure.DataStructures;
-using ControlSuiteInfrastructure.ValueObjects.DeviceValueObjects;
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;

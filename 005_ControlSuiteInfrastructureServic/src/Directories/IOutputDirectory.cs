@@ -1,4 +1,4 @@
-using ValmemexCommon.Idfs.Archive;
+using RpsCommon.Idfs.Archive;
 
 namespace ControlSuiteInfrastructure.Services.Directories;
 

@@ -1,8 +1,8 @@
 using ControlSuiteDomain.Entities;
 using ControlSuiteDomain.Entities.Recordings;
-using ValmemexCommon.Idfs.Archive;
-using ValmemexCommon.Idfs.RecordingDetails;
-using ValmemexCommon.Idfs.Vcax;
+using RpsCommon.Idfs.Archive;
+using RpsCommon.Idfs.RecordingDetails;
+using RpsCommon.Idfs.Vcax;
 
 namespace ControlSuiteInfrastructure.Services.Directories;
 

@@ -1,6 +1,6 @@
-using ValmemexCommon.Idfs.Archive;
-using ValmemexCommon.Idfs.RecordingDetails;
-using ValmemexCommon.Idfs.Vcax;
+using RpsCommon.Idfs.Archive;
+using RpsCommon.Idfs.RecordingDetails;
+using RpsCommon.Idfs.Vcax;
 
 namespace ControlSuiteInfrastructure.Services.Directories;
 

@@ -186,7 +186,7 @@ public class ConnectionService : IConnectionService
 
 			// Recording is resumed only after sampling has restarted, so a resumed recording never
 			// starts without data.
-			if (_recordingDetails.CurrentRecordingState == RecordingState.Reconnecting)
+			if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingDisconnect)
 			{
 				await _reconnectServiceHandlerAction.ReconnectAsync();
 			}

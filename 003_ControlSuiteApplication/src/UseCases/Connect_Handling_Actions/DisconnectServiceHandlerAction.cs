@@ -64,7 +64,7 @@ namespace ControlSuiteApplication.UseCases.Connect_Handling_Actions
 
                     _recordingDetails.CurrentRecordingState = RecordingState.RecordingDisconnect;
 
-                } else if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingPaused || _recordingDetails.CurrentRecordingState == RecordingState.RecordingInProgressLidOpen)
+                } else if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingPaused || _recordingDetails.CurrentRecordingState == RecordingState.RecordingLidOpen)
                 {
                     // The user had already paused, or the lid was open, so a reconnect must not
                     // start writing again.

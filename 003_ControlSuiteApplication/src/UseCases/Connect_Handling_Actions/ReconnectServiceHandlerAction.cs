@@ -65,7 +65,7 @@ namespace ControlSuiteApplication.UseCases.Connect_Handling_Actions
 
                     } else if (_device.LidOpen)
                     {
-                        _recordingDetails.CurrentRecordingState = RecordingState.RecordingInProgressLidOpen;
+                        _recordingDetails.CurrentRecordingState = RecordingState.RecordingLidOpen;
                         _logger.LogInformation("Recording state set to RecordingLidOpen.");
                     }
                     else

@@ -59,13 +59,13 @@ namespace ControlSuiteApplication.UseCases.Lid_Handling_Actions
                     // NOTE: should NOT stop and reset, and should NOT count as a pause
                     _recordingDetails.CurrentSessionTimer.PauseTimer();
 
-                    _recordingDetails.CurrentRecordingState = RecordingState.RecordingInProgressLidOpen;
+                    _recordingDetails.CurrentRecordingState = RecordingState.RecordingLidOpen;
                     _logger.LogInformation("Recording state set to RecordingLidOpen.");
                     break;
                 case RecordingState.RecordingPaused:
                     _logger.LogInformation("Lid opened while recording paused. Disabling resume.");
                     // This state means resume is blocked until the lid closes again.
-                    _recordingDetails.CurrentRecordingState = RecordingState.RecordingInProgressLidOpen;
+                    _recordingDetails.CurrentRecordingState = RecordingState.RecordingLidOpen;
                     break;
             }
 
@@ -78,7 +78,7 @@ namespace ControlSuiteApplication.UseCases.Lid_Handling_Actions
         /// </summary>
         private void _handleLidClosed()
         {
-            if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingInProgressLidOpen)
+            if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingLidOpen)
             {
                 _logger.LogInformation("Lid closed. Re-enabling resume; recording remains paused.");
                 // Allow the user to resume, but recording stays paused

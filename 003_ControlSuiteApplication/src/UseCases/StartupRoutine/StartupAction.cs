@@ -11,7 +11,7 @@ using ControlSuiteInfrastructure.Services.Directories;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using NLog;
-using ValmemexCommon.Files;
+using RpsCommon.Files;
 using System.IO;
 
 namespace ControlSuiteApplication.UseCases.StartupRoutine
@@ -26,9 +26,9 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
         private IServiceCollection diContainerBuilder;
         private IConfigurationRoot _loggingConfig;
         private IWindowManager _windowManager;
-        private IValmemexFileHandleService _fileHandleService;
+        private IRpsFileHandleService _fileHandleService;
 
-        public StartupAction(IControlSuitePathsService controlSuitePathService, IUserSettingsFactory userSettingsFactory, IUserSettingsRepository userSettingsRepository, IDiContainerConfigurationService diContainerConfigurationService, IServiceCollection serviceCollection, IConfigurationRoot loggingConfig, IWindowManager windowManager, IValmemexFileHandleService fileHandleService)
+        public StartupAction(IControlSuitePathsService controlSuitePathService, IUserSettingsFactory userSettingsFactory, IUserSettingsRepository userSettingsRepository, IDiContainerConfigurationService diContainerConfigurationService, IServiceCollection serviceCollection, IConfigurationRoot loggingConfig, IWindowManager windowManager, IRpsFileHandleService fileHandleService)
         {
             _windowManager = windowManager;
             _controlSuitePathService = controlSuitePathService;
@@ -47,6 +47,7 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
         public async Task<ServiceProvider> RunStartupRoutineAsync(NLog.Logger nlogLogger)
         {
             nlogLogger.Log(LogLevel.Info, $"Checking if user settings file exists at {_controlSuitePathService.GetUserSettingsPath()}...");
+            _windowManager.SetSplashScreenMessage("Loading user settings...");
 
             if (!_userSettingsRepository.UserSettingsExists)
             {
@@ -76,7 +77,10 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
 
             try
             {
-                // Configure DI container
+                // Configure DI container; the window manager the app holds is the one the container
+                // gives out, so the splash and the main window it manages are seen by every caller.
+                _windowManager.SetSplashScreenMessage("Starting services...");
+                diContainerBuilder.AddSingleton(_windowManager);
                 ServiceProvider diContainer = _diContainerConfigurationService.ConfigureDiContainer(diContainerBuilder, _loggingConfig, _fileHandleService);
 
                 // Init initial device state
@@ -94,6 +98,7 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
                 var _ = diContainer.GetRequiredService<ILidStatusService>();
 
                 // Connect device
+                _windowManager.SetSplashScreenMessage("Connecting to the instrument...");
                 diContainer.GetRequiredService<IConnectionService>().ConnectDeviceAsync();
 
                 diContainer.GetRequiredService<ITraceAnalysisTaskService>().Start(userSettings.TargetSampleRate_Hz);
@@ -114,6 +119,7 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
                 if (workingDir.TryRecoverPreviousRecording(recoveredDir))
                 {
                     nlogLogger.Log(LogLevel.Info, $"Recovered recording file from previous session and saved to {recoveredDir.Path}");
+                    _windowManager.OpenRecordingRecoveredWindow(recoveredDir.Path);
                     nlogLogger.Log(LogLevel.Info, $"Disposed last session's working directory");
                 }
 

@@ -2,7 +2,7 @@ using ControlSuiteInfrastructure.Services.Repositories;
 using ControlSuiteInfrastructure.Services.Directories;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using ValmemexCommon.Files;
+using RpsCommon.Files;
 using ControlSuiteInfrastructure.Services;
 
 namespace ControlSuiteApplication.UseCases.StartupRoutine
@@ -20,7 +20,7 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
             ControlSuitePathsService controlSuitePathsService = new();
             UserSettingsFactory userSettingsFactory = new(controlSuitePathsService);
             UserSettingsRepository userSettingsRepository = new(controlSuitePathsService);
-            ValmemexFileHandleService fileHandleService = new();
+            RpsFileHandleService fileHandleService = new();
 
             // DI Container builder
             ServiceCollection serviceCollection = new ServiceCollection();

@@ -65,7 +65,7 @@ namespace ControlSuiteApplication.ViewModels.BlockadeCountPlot
         private void _onDeviceSettingsChanged(object sender, DeviceSettings newSettings)
         {
             if (_recordingDetails.CurrentRecordingState ==
-                ControlSuiteDomain.Enums.RecordingState.RecordingComplete)
+                ControlSuiteDomain.Enums.RecordingState.Saving)
             {
                 return;
             }
@@ -132,7 +132,7 @@ namespace ControlSuiteApplication.ViewModels.BlockadeCountPlot
         public void Reset()
         {
             if (_recordingDetails.CurrentRecordingState !=
-                ControlSuiteDomain.Enums.RecordingState.RecordingComplete)
+                ControlSuiteDomain.Enums.RecordingState.Saving)
             {
                 // Zeroes all three clock fields so the next reading starts at 0 whether the plot
                 // is paused or running.

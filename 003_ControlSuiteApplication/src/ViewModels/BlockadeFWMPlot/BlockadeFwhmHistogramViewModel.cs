@@ -109,7 +109,7 @@ namespace ControlSuiteApplication.ViewModels.BlockadeFWMPlot
             // Once a recording is complete the plot is frozen, so a settings change neither moves
             // the threshold nor clears the data.
             if (_recordingDetails.CurrentRecordingState ==
-                ControlSuiteDomain.Enums.RecordingState.RecordingComplete)
+                ControlSuiteDomain.Enums.RecordingState.Saving)
             {
                 return;
             }
@@ -140,7 +140,7 @@ namespace ControlSuiteApplication.ViewModels.BlockadeFWMPlot
             // A completed recording keeps its plotted data; reset only applies while a recording
             // is not complete.
             if (_recordingDetails.CurrentRecordingState !=
-                ControlSuiteDomain.Enums.RecordingState.RecordingComplete)
+                ControlSuiteDomain.Enums.RecordingState.Saving)
             {
                 ResetRequested?.Invoke(this, EventArgs.Empty);
             }

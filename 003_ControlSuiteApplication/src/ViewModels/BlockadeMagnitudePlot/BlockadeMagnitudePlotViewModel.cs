@@ -7,6 +7,7 @@ using ControlSuiteDomain.ValueObjects;
 using System;
 using System.ComponentModel;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace ControlSuiteApplication.ViewModels.BlockadeMagnitudePlot
 {
@@ -85,7 +86,7 @@ namespace ControlSuiteApplication.ViewModels.BlockadeMagnitudePlot
         private void _onDeviceSettingsChanged(object sender, DeviceSettings newSettings)
         {
             // Settings changes do not clear a paused recording's plot.
-            if (_recordingDetails.CurrentRecordingState == RecordingState.Paused) return;
+            if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingPaused) return;
             ResetRequested?.Invoke(this, EventArgs.Empty);
         }
 
@@ -110,7 +111,7 @@ namespace ControlSuiteApplication.ViewModels.BlockadeMagnitudePlot
         public void Reset()
         {
             // A paused recording keeps its histogram, so the reset is skipped while Paused.
-            if (_recordingDetails.CurrentRecordingState != RecordingState.Paused) ResetRequested?.Invoke(this, EventArgs.Empty);
+            if (_recordingDetails.CurrentRecordingState != RecordingState.RecordingPaused) ResetRequested?.Invoke(this, EventArgs.Empty);
         }
     }
 }

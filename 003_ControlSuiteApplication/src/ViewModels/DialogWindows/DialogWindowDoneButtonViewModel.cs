@@ -11,6 +11,13 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows
     /// </summary>
     public class DialogWindowDoneButtonViewModel : IBrirorexTextButtonViewModel
     {
+        public DialogWindowDoneButtonViewModel(IDialogWindowPrompt dialog)
+        {
+            ButtonText = "Done";
+            IsEnabled = true;
+            ClickAction = ReactiveCommand.Create(dialog.Close);
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public string ButtonText { get; set; }

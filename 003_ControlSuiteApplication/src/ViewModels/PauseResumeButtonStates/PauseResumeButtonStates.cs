@@ -21,31 +21,27 @@ namespace ControlSuiteApplication.ViewModels.PauseResumeButtonStates
         }
 
         /// <summary>
-        /// Paused moves to an active resume button. Resumed, Stopped and Saved disable the pause
-        /// button. Cancelled and a reached target duration leave a disabled resume button. Any
-        /// other state keeps this state.
+        /// RecordingPaused moves to an active resume button. Saving and NotInRecording disable the
+        /// pause button. Cancelling and the automatic pauses (lid open, disconnect) leave a disabled
+        /// resume button. Any other state, such as RecordingInProgress, keeps this state.
         /// </summary>
         public override void RecordingStateChangeHandler(object sender, EventArgs e)
         {
             RecordingState recordingState = _recordingDetails.CurrentRecordingState;
             switch (recordingState)
             {
-                case RecordingState.Resumed:
+                case RecordingState.Saving:
                     Context.ChangeState(_stateFactory.CreateDisabledPause(Context));
                     return;
-                case RecordingState.Stopped:
+                case RecordingState.NotInRecording:
                     Context.ChangeState(_stateFactory.CreateDisabledPause(Context));
                     return;
-                case RecordingState.Saved:
-                    Context.ChangeState(_stateFactory.CreateDisabledPause(Context));
-                    return;
-                case RecordingState.Cancelled:
+                case RecordingState.Cancelling:
+                case RecordingState.RecordingLidOpen:
+                case RecordingState.RecordingDisconnect:
                     Context.ChangeState(_stateFactory.CreateDisabledResume(Context));
                     return;
-                case RecordingState.RecordingTargetDurationReached:
-                    Context.ChangeState(_stateFactory.CreateDisabledResume(Context));
-                    return;
-                case RecordingState.Paused:
+                case RecordingState.RecordingPaused:
                     Context.ChangeState(_stateFactory.CreateActiveResume(Context));
                     break;
                 default:
@@ -69,32 +65,29 @@ namespace ControlSuiteApplication.ViewModels.PauseResumeButtonStates
         }
 
         /// <summary>
-        /// Creating re-arms the pause button, Saved, Resumed and Stopped disable it, and Cancelled
-        /// or a reached target duration disable resume; anything else is ignored.
+        /// RecordingInProgress (resumed) re-arms the pause button, NotInRecording and Saving disable
+        /// it, and Cancelling or the automatic pauses (lid open, disconnect) disable resume; anything
+        /// else is ignored.
         /// </summary>
         public override void RecordingStateChangeHandler(object sender, EventArgs e)
         {
             RecordingState recordingState = _recordingDetails.CurrentRecordingState;
             switch (recordingState)
             {
-                case RecordingState.Creating:
+                case RecordingState.RecordingInProgress:
                     Context.ChangeState(_stateFactory.CreateActivePause(Context));
                     return;
-                case RecordingState.Cancelled:
+                case RecordingState.Cancelling:
+                case RecordingState.RecordingLidOpen:
+                case RecordingState.RecordingDisconnect:
                     Context.ChangeState(_stateFactory.CreateDisabledResume(Context));
                     return;
-                case RecordingState.RecordingTargetDurationReached:
-                    Context.ChangeState(_stateFactory.CreateDisabledResume(Context));
-                    return;
-                case RecordingState.Resumed:
-                    Context.ChangeState(_stateFactory.CreateDisabledPause(Context));
-                    return;
-                case RecordingState.Stopped:
+                case RecordingState.Saving:
                     Context.ChangeState(_stateFactory.CreateDisabledPause(Context));
                     return;
                 default:
                     return;
-                case RecordingState.Saved:
+                case RecordingState.NotInRecording:
                     Context.ChangeState(_stateFactory.CreateDisabledPause(Context));
                     break;
             }
@@ -121,7 +114,7 @@ namespace ControlSuiteApplication.ViewModels.PauseResumeButtonStates
         {
             // Only the start of a new recording leaves this state; every other recording state
             // keeps the button disabled.
-            if (_recordingDetails.CurrentRecordingState == RecordingState.Creating) Context.ChangeState(_stateFactory.CreateActivePause(Context));
+            if (_recordingDetails.CurrentRecordingState == RecordingState.StartingRecording) Context.ChangeState(_stateFactory.CreateActivePause(Context));
         }
 
     }
@@ -142,27 +135,26 @@ namespace ControlSuiteApplication.ViewModels.PauseResumeButtonStates
         }
 
         /// <summary>
-        /// Paused and Creating re-enable the button as resume or pause; Saved, Resumed and Stopped
-        /// switch it to a disabled pause button.
+        /// RecordingPaused re-enables the button as resume, and StartingRecording or a recording
+        /// resumed on reconnect (RecordingInProgress) as pause; NotInRecording and Saving switch it
+        /// to a disabled pause button.
         /// </summary>
         public override void RecordingStateChangeHandler(object sender, EventArgs e)
         {
             RecordingState recordingState = _recordingDetails.CurrentRecordingState;
             switch (recordingState)
             {
-                case RecordingState.Saved:
+                case RecordingState.NotInRecording:
                     Context.ChangeState(_stateFactory.CreateDisabledPause(Context));
                     return;
-                case RecordingState.Resumed:
+                case RecordingState.Saving:
                     Context.ChangeState(_stateFactory.CreateDisabledPause(Context));
                     return;
-                case RecordingState.Stopped:
-                    Context.ChangeState(_stateFactory.CreateDisabledPause(Context));
-                    return;
-                case RecordingState.Paused:
+                case RecordingState.RecordingPaused:
                     Context.ChangeState(_stateFactory.CreateActiveResume(Context));
                     return;
-                case RecordingState.Creating:
+                case RecordingState.StartingRecording:
+                case RecordingState.RecordingInProgress:
                     Context.ChangeState(_stateFactory.CreateActivePause(Context));
                     return;
                 default:

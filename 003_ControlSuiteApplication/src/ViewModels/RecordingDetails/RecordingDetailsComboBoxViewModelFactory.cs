@@ -1,4 +1,3 @@
-using ControlSuiteApplication.ViewModels.RecordingDetails.Selectables;
 using ControlSuiteDomain.Entities.Recordings;
 using ControlSuiteDomain.Services.Users;
 

@@ -31,9 +31,9 @@ public class EditUserSettingsControlViewModel : IEditUserSettingsControlViewMode
 
     public List<SampleRates> AvailableSampleRates { get; } =
     [
-        SampleRates.Low,
-        SampleRates.Medium,
-        SampleRates.High
+        SampleRates.Rate125KSps,
+        SampleRates.Rate250KSps,
+        SampleRates.Rate500KSps
     ];
 
     public SampleRates SelectedSampleRate 
@@ -136,25 +136,18 @@ public class EditUserSettingsControlViewModel : IEditUserSettingsControlViewMode
 
     /// <summary>
     /// Settings may only be changed while the staged values are valid and the device is connected.
-    /// Changes are also blocked while a recording is starting or saving, or after one has failed.
+    /// Changes are also blocked while a recording is starting or saving.
     /// </summary>
     private bool _deviceSettingsUpdatable()
     {
         return _stagedDeviceSettings.IsValid && 
                _device.ConnectionState == ConnectionStatusType.Connected &&
-               _recordingDetails.CurrentRecordingState != RecordingState.Failed &&
-               _recordingDetails.CurrentRecordingState != RecordingState.Starting &&
+               _recordingDetails.CurrentRecordingState != RecordingState.StartingRecording &&
                _recordingDetails.CurrentRecordingState != RecordingState.Saving;
     }
 
     private void _recordingStateChangedHandler(object sender, EventArgs e)
     {
-        // During a connect or disconnect the enabled state is left as it is; the connection event
-        // that follows re-evaluates it.
-        if(_device.ConnectionState == ConnectionStatusType.Connecting || _device.ConnectionState == ConnectionStatusType.Disconnecting)
-        {
-            return;
-        }
         SampleRateSelectionIsEnabled = _deviceSettingsUpdatable();
     }
 

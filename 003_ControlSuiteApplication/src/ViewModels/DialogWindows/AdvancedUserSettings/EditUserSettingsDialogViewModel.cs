@@ -70,9 +70,9 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows.AdvancedUserSettings
         {
             AvailableSampleRates = new List<SampleRates>
             {
-                SampleRates._125kHz,
-                SampleRates._250kHz,
-                SampleRates._500kHz
+                SampleRates.Rate125KSps,
+                SampleRates.Rate250KSps,
+                SampleRates.Rate500KSps
             };
             
             _stagedDeviceSettings = stagedDeviceSettings;
@@ -115,19 +115,12 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows.AdvancedUserSettings
         private bool _deviceSettingsUpdatable() =>
             _stagedDeviceSettings.IsValid &&
             _device.ConnectionState == ConnectionStatusType.Connected &&
-            _recordingDetails.CurrentRecordingState != RecordingState.StoppingRecording &&
-            _recordingDetails.CurrentRecordingState != RecordingState.InRecording &&
+            _recordingDetails.CurrentRecordingState != RecordingState.Saving &&
+            _recordingDetails.CurrentRecordingState != RecordingState.RecordingInProgress &&
             _recordingDetails.CurrentRecordingState != RecordingState.StartingRecording;
         
         private void _recordingStateChangedHandler(object sender, System.EventArgs e)
         {
-            // ignore events triggered by the edit user settings window opening & closing
-            if (_device.ConnectionState == ConnectionStatusType.PendingDisconnect ||
-                _device.ConnectionState == ConnectionStatusType.PendingConnect)
-            {
-                return;
-            }
-
             SampleRateSelectionIsEnabled = _deviceSettingsUpdatable();
         }
 

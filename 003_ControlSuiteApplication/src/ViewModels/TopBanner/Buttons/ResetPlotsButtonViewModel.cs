@@ -53,11 +53,11 @@ namespace ControlSuiteApplication.ViewModels.TopBanner.Buttons
 
         private void _setIsEnabled()
         {
-            // Only AutoSaved, Resumed and AutoPaused count as recording here; every other state,
-            // including a manual Paused, disables the button.
-            bool isRecording = _recordingDetails.CurrentRecordingState == RecordingState.AutoSaved ||
-                              _recordingDetails.CurrentRecordingState == RecordingState.Resumed ||
-                              _recordingDetails.CurrentRecordingState == RecordingState.AutoPaused;
+            // Only RecordingInProgress and the automatic pauses (lid open, disconnect) count as
+            // recording here; every other state, including a manual RecordingPaused, disables the button.
+            bool isRecording = _recordingDetails.CurrentRecordingState == RecordingState.RecordingInProgress ||
+                              _recordingDetails.CurrentRecordingState == RecordingState.RecordingLidOpen ||
+                              _recordingDetails.CurrentRecordingState == RecordingState.RecordingDisconnect;
 
             IsEnabled = isRecording && _device.ConnectionState == ConnectionStatusType.Connected;
             // IsEnabled has a plain setter that raises nothing, so the change is announced here by
