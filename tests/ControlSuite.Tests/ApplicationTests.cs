@@ -1,0 +1,240 @@
+using System.Reflection;
+using System.Windows.Input;
+using ControlSuiteApplication.Services;
+using ControlSuiteApplication.UseCases;
+using ControlSuiteApplication.UseCases.Connect_Device;
+using ControlSuiteApplication.UseCases.Lid_Handling_Actions;
+using ControlSuiteApplication.ViewModels;
+using ControlSuiteDomain.Entities;
+using ControlSuiteDomain.Entities.Device;
+using ControlSuiteDomain.Entities.Recordings;
+using ControlSuiteDomain.Entities.Users;
+using ControlSuiteDomain.Enums;
+using ControlSuiteDomain.Services.Users;
+using ControlSuiteDomain.ValueObjects;
+using ControlSuiteInfrastructure.Services;
+using DraroBex.ServiceHelpers;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using RpsCommon.Files;
+
+namespace ControlSuite.Tests;
+
+/// <summary>
+/// 003's services and view models joined through DI by ServiceRegister. Only the outside world is
+/// faked: the instrument (IDevice), the sample writer, the settings file and the windows.
+/// </summary>
+public class ApplicationTests
+{
+    private const uint Rate_Hz = 250_000;
+
+    /// <summary>
+    /// Stand-in for any interface: records calls, returns preset or default values (completed
+    /// tasks for async members), keeps event handlers so a test can raise the events.
+    /// </summary>
+    public class Fake : DispatchProxy
+    {
+        public readonly Dictionary<string, object?> Values = new();
+        public readonly List<string> Calls = new();
+        private readonly Dictionary<string, Delegate?> _handlers = new();
+
+        public static T Of<T>(Action<Fake>? setUp = null) where T : class
+        {
+            var proxy = Create<T, Fake>();
+            setUp?.Invoke((Fake)(object)proxy);
+            return proxy;
+        }
+
+        public static Fake Get(object proxy) => (Fake)proxy;
+
+        public void Raise<TArg>(string eventName, TArg arg)
+        {
+            Delegate? handler;
+            lock (Calls) handler = _handlers.GetValueOrDefault(eventName);
+            handler?.DynamicInvoke(this, arg);
+        }
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            var name = method!.Name;
+            lock (Calls)
+            {
+                Calls.Add(name);
+                if (name.StartsWith("add_")) { _handlers[name[4..]] = Delegate.Combine(_handlers.GetValueOrDefault(name[4..]), (Delegate)args![0]!); return null; }
+                if (name.StartsWith("remove_")) { _handlers[name[7..]] = Delegate.Remove(_handlers.GetValueOrDefault(name[7..]), (Delegate)args![0]!); return null; }
+                if (name.StartsWith("set_")) { Values[name[4..]] = args![0]; return null; }
+                if (Values.TryGetValue(name.StartsWith("get_") ? name[4..] : name, out var value)) return value;
+            }
+            var type = method.ReturnType;
+            if (type == typeof(Task)) return Task.CompletedTask;
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+            {
+                var result = type.GenericTypeArguments[0].IsValueType ? Activator.CreateInstance(type.GenericTypeArguments[0]) : null;
+                return typeof(Task).GetMethod(nameof(Task.FromResult))!.MakeGenericMethod(type.GenericTypeArguments[0]).Invoke(null, [result]);
+            }
+            return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+        }
+    }
+
+    private static (ServiceProvider Services, Fake Device, Fake Writer) Build()
+    {
+        var device = Fake.Of<IDevice>(d =>
+        {
+            d.Values["DeviceSettings"] = new DeviceSettings { TargetSampleRate_Hz = Rate_Hz };
+            d.Values["ApsStatus"] = ApsStatusCodes.Standby;
+        });
+        var writer = Fake.Of<IWriteSamplesService>();
+        var settings = Fake.Of<IUserSettingsRepository>(r =>
+            r.Values["GetUserSettingsAsync"] = Task.FromResult(new UserSettings(Path.GetTempPath())));
+
+        // The program's own registrations, then the outside world swapped for fakes (the last
+        // registration of a service is the one resolved).
+        var services = new ServiceCollection()
+            .RegisterUseCases()
+            .RegisterBackgroundTasks()
+            .RegisterViewModels()
+            .RegisterApplicationUtilities(new ConfigurationBuilder().Build())
+            .RegisterGlobalDomainObjects()
+            .RegisterDomainServices()
+            .RegisterInfrastructureServices(new RpsFileHandleService())
+            .AddSingleton(device)
+            .AddSingleton(writer)
+            .AddSingleton(settings)
+            .AddSingleton(Fake.Of<IWindowManager>())
+            .BuildServiceProvider();
+        return (services, Fake.Get(device), Fake.Get(writer));
+    }
+
+    private static void WaitFor(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < deadline, "timed out");
+            Thread.Sleep(5);
+        }
+    }
+
+    /// <summary>
+    /// Baseline 5 nA with 10 pA RMS Gaussian noise, and rectangular downward dips of the given depth
+    /// and width starting every 50 ms after a 100 ms lead-in.
+    /// </summary>
+    private static float[] Trace(int dips, double depth_nA, int width)
+    {
+        var random = new Random(7);
+        var samples = new float[(int)(Rate_Hz * (0.15 + 0.05 * dips))];
+        for (var i = 0; i < samples.Length; i++)
+        {
+            var gaussian = Math.Sqrt(-2 * Math.Log(1 - random.NextDouble())) * Math.Cos(2 * Math.PI * random.NextDouble());
+            var inDip = i >= Rate_Hz / 10 && (i - Rate_Hz / 10) % (Rate_Hz / 20) < width && (i - Rate_Hz / 10) / (Rate_Hz / 20) < dips;
+            samples[i] = (float)(5.0 + 0.01 * gaussian - (inDip ? depth_nA : 0));
+        }
+        return samples;
+    }
+
+    [Theory]
+    [InlineData(3)]
+    [InlineData(0)]
+    public void TraceAnalysisFindsOneBlockadePerDipWithItsDepthAndWidth(int dips)
+    {
+        var (services, device, _) = Build();
+        var analysis = services.GetRequiredService<ITraceAnalysisTaskService>();
+        var state = services.GetRequiredService<TraceAnalysisState>();
+        var trace = Trace(dips, depth_nA: 0.3, width: 25);
+
+        analysis.Start(Rate_Hz);
+        foreach (var batch in trace.Chunk(4096))
+            device.Raise("SamplesReceived", batch);
+        WaitFor(() => state.CurrentTraceState?.SampleTime_s >= (trace.Length - 1.5) / Rate_Hz);
+
+        Assert.Equal(dips, state.Blockades.Count);
+        foreach (var blockade in state.Blockades)
+        {
+            Assert.InRange(blockade.BlockadeMagnitude_nA, 0.27, 0.33);
+            var fwhm_s = blockade.Durations.First(d => d.BlockadeMagnitudeFactor == 0.5).Duration_s;
+            Assert.InRange(fwhm_s, 23.0 / Rate_Hz, 27.0 / Rate_Hz);
+        }
+        Assert.InRange(state.CurrentTraceState!.BaselineSignal_nA, 4.99, 5.01);
+    }
+
+    private static void Execute(ICommand command) => command.Execute(null);
+
+    [Fact]
+    public void ButtonsAndFieldLocksFollowTheRecordingStatesTheUseCasesSet()
+    {
+        var (services, device, writer) = Build();
+        var details = services.GetRequiredService<IRecordingDetails>();
+        var buttons = services.GetRequiredService<IButtonViewModelFactory>();
+        var pauseResume = (PauseResumeButtonViewModel)buttons.CreatePauseResumeButtonViewModel();
+        var startStop = buttons.CreateStartStopButtonViewModel();
+        var fields = services.GetRequiredService<IRecordingDetailsViewModel>();
+        _ = services.GetRequiredService<ILidStatusService>();
+        services.GetRequiredService<ITraceAnalysisTaskService>().Start(Rate_Hz);
+
+        void Check(string startStopText, bool pauseEnabled, bool isPauseAction, bool fieldsEnabled)
+        {
+            WaitFor(() => pauseResume.IsEnabled == pauseEnabled && pauseResume.IsPauseAction == isPauseAction && startStop.ButtonText == startStopText);
+            Assert.Equal(fieldsEnabled, fields.InvestigationNameViewModel.IsEnabled);
+            Assert.Equal(fieldsEnabled, fields.RecordingTypeSliderViewModel.IsEnabled);
+        }
+
+        // StartRecordingAction: StartingRecording, then RecordingInProgress.
+        details.CurrentRecordingState = RecordingState.StartingRecording;
+        details.CurrentRecordingState = RecordingState.RecordingInProgress;
+        Check("Stop & Save", pauseEnabled: true, isPauseAction: true, fieldsEnabled: false);
+        Assert.False(fields.DilutionViewModel.IsEnabled);
+
+        Execute(services.GetRequiredService<IPauseRecordingAction>().PauseRecordingCommand);
+        Check("Stop & Save", pauseEnabled: true, isPauseAction: false, fieldsEnabled: false);
+        Assert.Contains("PauseAsync", writer.Calls);
+
+        // LidStatusService: the lid opened while paused blocks resume until it closes.
+        device.Raise("LidStatusChanged", true);
+        Check("Stop & Save", pauseEnabled: false, isPauseAction: false, fieldsEnabled: false);
+        Assert.Equal(RecordingState.RecordingLidOpen, details.CurrentRecordingState);
+        device.Raise("LidStatusChanged", false);
+        Check("Stop & Save", pauseEnabled: true, isPauseAction: false, fieldsEnabled: false);
+
+        Execute(services.GetRequiredService<IResumeRecordingAction>().ResumeRecordingCommand);
+        Check("Stop & Save", pauseEnabled: true, isPauseAction: true, fieldsEnabled: false);
+        Assert.Contains("Resume", writer.Calls);
+
+        // StopRecordingAction: Saving, then NotInRecording.
+        details.CurrentRecordingState = RecordingState.Saving;
+        Check("Saving...", pauseEnabled: false, isPauseAction: true, fieldsEnabled: false);
+        Assert.False(startStop.IsEnabled);
+        details.CurrentRecordingState = RecordingState.NotInRecording;
+        Check("Start Recording", pauseEnabled: false, isPauseAction: true, fieldsEnabled: true);
+        Assert.True(fields.DilutionViewModel.IsEnabled);
+
+        // CancelRecordingAction: Cancelling, then NotInRecording.
+        details.CurrentRecordingState = RecordingState.StartingRecording;
+        details.CurrentRecordingState = RecordingState.RecordingInProgress;
+        details.CurrentRecordingState = RecordingState.Cancelling;
+        Check("Cancelling...", pauseEnabled: false, isPauseAction: false, fieldsEnabled: false);
+        details.CurrentRecordingState = RecordingState.NotInRecording;
+        Check("Start Recording", pauseEnabled: false, isPauseAction: true, fieldsEnabled: true);
+    }
+
+    [Theory]
+    [InlineData(RecordingState.RecordingInProgress, RecordingState.RecordingInProgress)]
+    [InlineData(RecordingState.RecordingPaused, RecordingState.RecordingPaused)]
+    public void DisconnectDuringARecordingPausesItAndReconnectResumesOnlyARunningOne(RecordingState before, RecordingState after)
+    {
+        var (services, device, writer) = Build();
+        var details = services.GetRequiredService<IRecordingDetails>();
+        _ = services.GetRequiredService<IConnectionService>();
+        services.GetRequiredService<ITraceAnalysisTaskService>().Start(Rate_Hz);
+        details.CurrentRecordingState = before;
+        var seen = new List<RecordingState>();
+        details.RecordingStateChanged += (_, _) => { lock (seen) seen.Add(details.CurrentRecordingState); };
+
+        device.Raise("ConnectionStatusChanged", ConnectionStatusType.Disconnected);
+
+        WaitFor(() => { lock (seen) return seen.Count == 2; });
+        Assert.Equal([RecordingState.RecordingDisconnect, after], seen);
+        Assert.Contains("ConnectAsync", device.Calls);
+        Assert.Equal(before == RecordingState.RecordingInProgress, writer.Calls.Contains("Resume"));
+        Assert.False((bool)device.Values["ResumeRecordingOnReconnect"]!);
+    }
+}
