@@ -18,7 +18,7 @@ public class NonDismissingFlyout : Flyout
     protected override bool ShowAtCore(Control placementTarget, bool showAtPointer = false)
     {
         // 禁用点击外部关闭时，允许事件穿透到父级窗口
-        if (placementTarget.GetVisualRoot() is IInputElement parentWindow)
+        if (TopLevel.GetTopLevel(placementTarget) is IInputElement parentWindow)
         {
             OverlayInputPassThroughElement = parentWindow;
         }

@@ -7,7 +7,7 @@ using DraroBex.Controls;
 
 namespace DraroBex.Icons
 {
-    public class Voltage : Controls.Icon
+    public partial class Voltage : Controls.Icon
     {
         public Voltage()
         {

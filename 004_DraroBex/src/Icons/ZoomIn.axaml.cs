@@ -7,7 +7,7 @@ using DraroBex.Controls;
 
 namespace DraroBex.Icons
 {
-    public class ZoomIn : Controls.Icon
+    public partial class ZoomIn : Controls.Icon
     {
         public ZoomIn()
         {

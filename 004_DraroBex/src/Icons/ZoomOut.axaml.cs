@@ -7,7 +7,7 @@ using DraroBex.Controls;
 
 namespace DraroBex.Icons
 {
-    public class ZoomOut : Controls.Icon
+    public partial class ZoomOut : Controls.Icon
     {
         public ZoomOut()
         {

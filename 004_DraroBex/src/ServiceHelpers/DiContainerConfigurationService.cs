@@ -15,9 +15,9 @@ public class DiContainerConfigurationService : IDiContainerConfigurationService
             .RegisterUseCases(builder)
             .RegisterBackgroundTasks()
             .RegisterViewModels()
-            .RegisterApplicationUtilities()
+            .RegisterApplicationUtilities(loggingConfig)
             .RegisterGlobalDomainObjects()
-            .RegisterDomainServices(loggingConfig)
+            .RegisterDomainServices()
             .RegisterInfrastructureServices(fileHandleService);
 
         // The caller owns the returned provider and is responsible for disposing it.

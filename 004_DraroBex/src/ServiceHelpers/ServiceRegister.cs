@@ -123,7 +123,6 @@ namespace DraroBex.ServiceHelpers
         public static IServiceCollection RegisterApplicationUtilities(this IServiceCollection serviceCollection, IConfigurationRoot config)
         {
             serviceCollection
-                .AddSingleton<IWindowManager, WindowManager>()
                 .AddSingleton<IPlotSynchronisationService, PlotSynchronisationService>()
                 .AddSingleton<MaxRecordingDurationElapsedEventHandler>()
                 .AddSingleton<IDeviceStatusService, DeviceStatusService>()
@@ -171,6 +170,7 @@ namespace DraroBex.ServiceHelpers
         public static IServiceCollection RegisterInfrastructureServices(this IServiceCollection services, IRpsFileHandleService fileHandleService)
         {
             services
+                .AddSingleton<IAdcToSampleConverter, AdcToSampleConverter>()
                 .AddSingleton<IPacketDeserializer, PacketDeserializer>()
                 .AddSingleton<IStm32ProgrammerServiceManager, Stm32ProgrammerServiceManager>()
                 .AddSingleton<IGen2VcaxCreatorFactory, Gen2VcaxV1Factory>()

@@ -324,8 +324,13 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
         {
             await Task.Run(() =>
             {
-                // Returns at once if already disconnected. Otherwise it also stops a ConnectAsync
-                // retry loop by clearing _isReconnecting.
+                // Stops a ConnectAsync retry loop by clearing _isReconnecting (it retries while
+                // disconnected), then returns at once if already disconnected.
+                lock (_reconnectLock)
+                {
+                    _isReconnecting = false;
+                }
+
                 if (ConnectionState == ConnectionStatusType.Disconnected)
                 {
                     return;
@@ -341,11 +346,6 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
                 }
                 
                 ConnectionState = ConnectionStatusType.Disconnected;
-
-                lock (_reconnectLock)
-                {
-                    _isReconnecting = false;
-                }
             });
         }
 

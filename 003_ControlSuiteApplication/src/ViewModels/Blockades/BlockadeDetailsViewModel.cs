@@ -7,7 +7,7 @@ namespace ControlSuiteApplication.ViewModels.Blockades
     /// <summary>
     /// Shows live blockade count and rate, plus a disconnected flag for the view.
     /// </summary>
-    public class BlockadeDetailsViewModel: IBlockadeDetailsViewModel
+    public class BlockadeDetailsViewModel: IBlockadeDetailsViewModel, INotifyPropertyChanged
     {
         public bool IsDisconnected { get; private set; }
         

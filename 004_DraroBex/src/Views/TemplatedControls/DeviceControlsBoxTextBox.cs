@@ -18,7 +18,7 @@ public class DeviceControlsBoxTextBox : TemplatedControl
         set => SetValue(IconProperty, value);
     }
 
-    private void _onTextBoxFocused(object sender, GotFocusEventArgs e)
+    private void _onTextBoxFocused(object sender, FocusChangedEventArgs e)
     {
         // Selection is posted at Input priority so it runs after the focus change is processed;
         // selecting synchronously inside GotFocus can be undone when the pointer press places the

@@ -8,6 +8,7 @@ using ScottPlot.Plottables;
 using System.Collections.Concurrent;
 using MathNet.Numerics.Statistics;
 using ControlSuiteApplication.ViewModels.BlockadeFWMPlot;
+using Histogram = ScottPlot.Statistics.Histogram;
 
 namespace DraroBex.Views.UserControls;
 

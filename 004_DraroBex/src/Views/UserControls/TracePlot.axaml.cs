@@ -27,7 +27,7 @@ namespace DraroBex.Views.UserControls
     private VerticalLine _vLine;
 
 
-    private readonly Timer _updateTimer;
+    private readonly System.Timers.Timer _updateTimer;
     /// <summary>
     /// All plot mutations take the plot's own Sync object, so rendering never sees a half-updated
     /// signal or axis.
@@ -45,9 +45,9 @@ namespace DraroBex.Views.UserControls
     {
 
       TimeSpan time = TimeSpan.FromSeconds(value_seconds);
-      // Milliseconds are printed with at least two digits and trailing zeros are trimmed, so 500
-      // ms becomes ".5" and 0 ms prints nothing.
-      string milliseconds = time.Milliseconds > 0 ? $".{time.Milliseconds:D2}".TrimEnd('0') : "";
+      // Milliseconds are printed with three digits and trailing zeros are trimmed, so 500 ms
+      // becomes ".5", 50 ms ".05" and 0 ms prints nothing.
+      string milliseconds = time.Milliseconds > 0 ? $".{time.Milliseconds:D3}".TrimEnd('0') : "";
     
       if (value_seconds >= 3600)
       {
@@ -120,7 +120,7 @@ namespace DraroBex.Views.UserControls
       this.DataContextChanged += OnDataContextChanged;
 
 
-      _updateTimer = new Timer(REFRESH_INTERVAL_MS);
+      _updateTimer = new System.Timers.Timer(REFRESH_INTERVAL_MS);
       _updateTimer.Elapsed += UpdatePlot;
     }
 

@@ -1,0 +1,8 @@
+namespace DraroBex.Icons;
+public partial class Add : Controls.Icon
+{
+    public Add()
+    {
+        InitializeComponent();
+    }
+}
