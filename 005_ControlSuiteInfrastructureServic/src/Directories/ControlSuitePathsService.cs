@@ -28,10 +28,10 @@ public class ControlSuitePathsService : IControlSuitePathsService
         => Path.Combine(outputDirectoryPath, Path.GetFileNameWithoutExtension(recoveredArchivePath) + "_recovered.idf2");
 
     public string GetDefaultOutputDirectoryPath()
-        => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Brirorex Data");
+        => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "Brirorex Data");
 
     public string GetUserSettingsPath()
-        => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Brirorex", "UserSettings.json");
+        => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Brirorex", "UserSettings.json");
 
     public void SetTimeStamp() => _timeStamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
 
