@@ -21,6 +21,7 @@ public class WindowManager : IWindowManager
     private SplashScreen? _splashScreen;
     private SplashScreenViewModel? _splashScreenViewModel;
     private Window? _mainWindow;
+    private string? _recoveredFilePath;
 
     public Window? MainWindow => _mainWindow;
 
@@ -53,6 +54,11 @@ public class WindowManager : IWindowManager
             _splashScreen?.Close();
             _splashScreen = null;
             _splashScreenViewModel = null;
+            if (_recoveredFilePath is { } recoveredFilePath)
+            {
+                _recoveredFilePath = null;
+                OpenRecordingRecoveredWindow(recoveredFilePath);
+            }
         });
     }
 
@@ -94,12 +100,21 @@ public class WindowManager : IWindowManager
     }
 
     /// <summary>
-    /// Recovery runs during startup, before the main window exists, so this window stands alone.
+    /// Recovery runs during startup, before the main window exists, so the message waits for the
+    /// main window and shows over it (shown alone, the main window would open on top of it).
     /// </summary>
     public void OpenRecordingRecoveredWindow(string recoveredFilePath)
     {
-        Dispatcher.UIThread.Post(() => _ = ShowMessageAsync("Recording recovered",
-            "A recording from the previous session was recovered and saved to:\n" + recoveredFilePath));
+        Dispatcher.UIThread.Post(() =>
+        {
+            if (_mainWindow is null)
+            {
+                _recoveredFilePath = recoveredFilePath;
+                return;
+            }
+            _ = ShowMessageAsync("Recording recovered",
+                "A recording from the previous session was recovered and saved to:\n" + recoveredFilePath);
+        });
     }
 
     public Task ShowFirmwareUpdateResultAsync(bool isSuccess)

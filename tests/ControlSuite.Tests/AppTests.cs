@@ -42,13 +42,14 @@ public class AppTests
             => Errors.Add($"{source}: {messageTemplate} {string.Join(" | ", propertyValues)}");
     }
 
-    private static readonly HeadlessUnitTestSession Session;
+    internal static readonly HeadlessUnitTestSession Session;
 
     static AppTests()
     {
         string home = Directory.CreateTempSubdirectory("drarobex-home-").FullName;
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, ".config")).FullName);
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
         // No serial port is listed, so the startup routine finds no instrument and a stand-in left running is not taken.
         Environment.SetEnvironmentVariable("WMI_WIN32_SERIALPORT_FILE", Path.Combine(home, "serialports.txt"));
         Session = HeadlessUnitTestSession.StartNew(typeof(HeadlessApp));
@@ -72,7 +73,7 @@ public class AppTests
         new DiContainerConfigurationService().ConfigureDiContainer(registrations, App.LoadConfiguration(), new RpsFileHandleService()).Dispose();
         Assert.All(registrations.Where(registration => !registration.ServiceType.IsGenericTypeDefinition), registration => Assert.NotNull(container.GetService(registration.ServiceType)));
         Assert.Same(windowManager, container.GetRequiredService<IWindowManager>());
-        await container.GetRequiredService<ControlSuiteDomain.Entities.Device.IDevice>().DisconnectAsync(); // ends the connect retries
+        await ProgramFixture.StopConnectingAsync(container.GetRequiredService<ControlSuiteDomain.Entities.Device.IDevice>()); // ends the connect retries
     }
 
     [Fact]
@@ -114,7 +115,7 @@ public class AppTests
         Assert.Same(topBannerVm.EditUserSettingsControlViewModel, ((EditUserSettingsControl)flyout.Content!).DataContext);
         Assert.Empty(sink.Errors);
         window.Close();
-        await container.GetRequiredService<ControlSuiteDomain.Entities.Device.IDevice>().DisconnectAsync(); // ends the connect retries
+        await ProgramFixture.StopConnectingAsync(container.GetRequiredService<ControlSuiteDomain.Entities.Device.IDevice>()); // ends the connect retries
         return true;
     }, CancellationToken.None);
 }

@@ -121,6 +121,14 @@ namespace ControlSuiteApplication.Services
 				case RecordingState.RecordingDisconnect:
 					_isPaused = true;
 					break;
+				// A recording stopped or cancelled while paused leaves no pause behind.
+				case RecordingState.NotInRecording when _isPaused:
+					_isPaused = false;
+					foreach (IPlotViewModel plot in _plotsToPauseOnPause.Where(_canStart))
+					{
+						plot.Start();
+					}
+					break;
 			}
 		}
 		

@@ -325,13 +325,15 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
             await Task.Run(() =>
             {
                 // Stops a ConnectAsync retry loop by clearing _isReconnecting (it retries while
-                // disconnected), then returns at once if already disconnected.
+                // disconnected), then returns at once if already disconnected. A router left by a
+                // connect that failed after opening the port is still closed, or its reads would
+                // keep the port.
                 lock (_reconnectLock)
                 {
                     _isReconnecting = false;
                 }
 
-                if (ConnectionState == ConnectionStatusType.Disconnected)
+                if (ConnectionState == ConnectionStatusType.Disconnected && _packetRouter == null)
                 {
                     return;
                 }

@@ -209,6 +209,14 @@ public class PacketRouter : IPacketRouter
 
     public void Dispose()
     {
+        _cancellationToken.Cancel();
         _brirorexDevicePort.Dispose();
+        // A channel's listener may be waiting for _timeoutLock, which the read loop holds while it
+        // raises PortDisconnected, so the channels are stopped off this thread.
+        Task.Run(() =>
+        {
+            _incomingSampleChannel.Stop();
+            _incomingCommandChannel.Stop();
+        });
     }
 }

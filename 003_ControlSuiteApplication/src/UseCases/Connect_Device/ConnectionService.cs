@@ -193,9 +193,14 @@ public class ConnectionService : IConnectionService
 		}
 		catch (Exception e)
 		{
-			// Failures are only logged: no retry is scheduled here, so a failed connect waits for
-			// the next status event or a manual connect.
+			// A command that got no reply (a slow or busy link) is retried from a fresh port; any
+			// other failure is only logged and waits for the next status event or a manual connect.
 			_logger.LogError(e, "Error occurred when connecting to device");
+			if (e is TimeoutException)
+			{
+				await _device.DisconnectAsync();
+				await _connectDeviceAsync();
+			}
 		}
 	}
 }

@@ -63,7 +63,7 @@ public partial class BlockadeCountPlot : UserControl
                 {
                     // The file name is stamped when the menu item is clicked, not when the menu is
                     // built.
-                    menu.DefaultSaveImageFilename = "blockade_rate_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm");
+                    menu.DefaultSaveImageFilename = "blockade_rate_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm") + ".png";
                     menu.OpenSaveImageDialog(plot);
                 }
             }

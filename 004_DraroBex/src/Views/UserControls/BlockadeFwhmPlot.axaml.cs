@@ -223,7 +223,7 @@ public partial class BlockadeFwhmPlot : UserControl
                 Label = "Save Image",
                 OnInvoke = v =>
                 {
-                    avaPlotMenu.DefaultSaveImageFilename = "blockade_fwhm_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm");
+                    avaPlotMenu.DefaultSaveImageFilename = "blockade_fwhm_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm") + ".png";
                     avaPlotMenu.OpenSaveImageDialog(v);
                 }
             }

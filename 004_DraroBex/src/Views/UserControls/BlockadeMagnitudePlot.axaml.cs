@@ -185,7 +185,7 @@ public partial class BlockadeMagnitudePlot : UserControl
                 {
                     // The name is built when Save is chosen, so the timestamp matches the moment
                     // of saving.
-                    menu.DefaultSaveImageFilename = "blockade_magnitude_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm");
+                    menu.DefaultSaveImageFilename = "blockade_magnitude_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm") + ".png";
                     menu.OpenSaveImageDialog(plot);
                 }
             }

@@ -95,7 +95,7 @@ namespace DraroBex.Views.UserControls
       menu.ContextMenuItems = new List<ContextMenuItem>
             {
                  new ContextMenuItem {Label = "Save Image", OnInvoke = plot => {
-                 menu.DefaultSaveImageFilename = "trace_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm");
+                 menu.DefaultSaveImageFilename = "trace_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm") + ".png";
 
                  menu.OpenSaveImageDialog(plot);
                }},
