@@ -31,6 +31,7 @@ public partial class BlockadeMagnitudePlot : UserControl
     private double _countMaxLimit;
     private double _magnitudeMinLimit;
     private double _magnitudeMaxLimit;
+    private double _magnitudeInitialMaxLimit;
     private double _binSize;
     private int _binCount;
 
@@ -61,7 +62,7 @@ public partial class BlockadeMagnitudePlot : UserControl
             _countMinLimit = vm.MinimumBlockadeCount;
             _countMaxLimit = vm.MaximumBlockadeCount;
             _magnitudeMinLimit = vm.MinimumBlockadeMagnitude;
-            _magnitudeMaxLimit = vm.MaximumBlockadeMagnitude;
+            _magnitudeMaxLimit = _magnitudeInitialMaxLimit = vm.MaximumBlockadeMagnitude;
             _binCount = vm.BinCount;
             // Bin width is the maximum magnitude divided by the bin count.
             _binSize = _magnitudeMaxLimit / _binCount;
@@ -206,6 +207,9 @@ public partial class BlockadeMagnitudePlot : UserControl
         _dataQueue.Clear();
         _histogram?.Clear();
 
+        // _addPoints moves the upper limit with the data; a reset goes back to the initial range.
+        _magnitudeMaxLimit = _magnitudeInitialMaxLimit;
+        _binSize = _magnitudeMaxLimit / _binCount;
         MagnitudePlot.Plot.Axes.SetLimits(_magnitudeMinLimit, _magnitudeMaxLimit, _countMinLimit, _countMaxLimit);
         _updateBars();
     }
