@@ -22,6 +22,7 @@ public class WindowManager : IWindowManager
     private SplashScreenViewModel? _splashScreenViewModel;
     private Window? _mainWindow;
     private string? _recoveredFilePath;
+    private bool _dontAskToCancelRecording;
 
     public Window? MainWindow => _mainWindow;
 
@@ -89,12 +90,18 @@ public class WindowManager : IWindowManager
         });
     }
 
+    /// <summary>
+    /// A Yes with "Don't ask again" ticked is remembered for the rest of the run; a No is not.
+    /// </summary>
     public Task<bool> ConfirmCancelRecordingAsync()
     {
+        if (_dontAskToCancelRecording)
+            return Task.FromResult(true);
         return Dispatcher.UIThread.InvokeAsync(async () =>
         {
             var viewModel = new CancelRecordingConfirmationViewModel();
             await new CancelRecordingConfirmationWindow(viewModel).ShowDialog(_topLevel());
+            _dontAskToCancelRecording = viewModel.Confirmed && viewModel.DontAskAgain;
             return viewModel.Confirmed;
         });
     }

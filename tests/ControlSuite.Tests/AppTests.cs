@@ -6,6 +6,7 @@ using Avalonia.Logging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using ControlSuiteApplication.ViewModels;
+using ControlSuiteDomain.Services.Users;
 using ControlSuiteInfrastructure.Services;
 using ControlSuiteInfrastructure.Services.Directories;
 using DraroBex;
@@ -13,26 +14,16 @@ using DraroBex.ServiceHelpers;
 using DraroBex.Views.TemplatedControls;
 using DraroBex.Views.UserControls;
 using Microsoft.Extensions.DependencyInjection;
-using NLog;
-using ReactiveUI.Avalonia;
 using RpsCommon.Files;
 
 namespace ControlSuite.Tests;
 
 /// <summary>
-/// The program's start as App runs it: the startup routine, then the main window under
-/// Avalonia.Headless. The settings and output folders go to a temporary home, because the paths
-/// service takes them from the user's folders.
+/// The program's start as App runs it, with no instrument: the startup routine, then the main
+/// window under Avalonia.Headless.
 /// </summary>
 public class AppTests
 {
-    public static class HeadlessApp
-    {
-        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>()
-            .UseHeadless(new AvaloniaHeadlessPlatformOptions())
-            .UseReactiveUI(_ => { });
-    }
-
     private sealed class BindingErrorSink : ILogSink
     {
         public readonly List<string> Errors = new();
@@ -42,22 +33,6 @@ public class AppTests
             => Errors.Add($"{source}: {messageTemplate} {string.Join(" | ", propertyValues)}");
     }
 
-    internal static readonly HeadlessUnitTestSession Session;
-
-    static AppTests()
-    {
-        string home = Directory.CreateTempSubdirectory("drarobex-home-").FullName;
-        Environment.SetEnvironmentVariable("HOME", home);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, ".config")).FullName);
-        Directory.CreateDirectory(Path.Combine(home, "Documents"));
-        // No serial port is listed, so the startup routine finds no instrument and a stand-in left running is not taken.
-        Environment.SetEnvironmentVariable("WMI_WIN32_SERIALPORT_FILE", Path.Combine(home, "serialports.txt"));
-        Session = HeadlessUnitTestSession.StartNew(typeof(HeadlessApp));
-    }
-
-    private static Task<ServiceProvider> _startAsync(IWindowManager windowManager)
-        => App.RunStartupRoutineAsync(App.LoadConfiguration(), LogManager.GetCurrentClassLogger(), windowManager);
-
     [Fact]
     public async Task StartupRoutine_CreatesTheSettingsFile_AndEveryRegisteredServiceResolves()
     {
@@ -66,23 +41,40 @@ public class AppTests
         File.Delete(settingsPath);
         var windowManager = new WindowManager();
 
-        using ServiceProvider container = await _startAsync(windowManager);
-
-        Assert.True(File.Exists(settingsPath));
-        var registrations = new ServiceCollection();
-        new DiContainerConfigurationService().ConfigureDiContainer(registrations, App.LoadConfiguration(), new RpsFileHandleService()).Dispose();
-        Assert.All(registrations.Where(registration => !registration.ServiceType.IsGenericTypeDefinition), registration => Assert.NotNull(container.GetService(registration.ServiceType)));
-        Assert.Same(windowManager, container.GetRequiredService<IWindowManager>());
-        await ProgramFixture.StopConnectingAsync(container.GetRequiredService<ControlSuiteDomain.Entities.Device.IDevice>()); // ends the connect retries
+        ServiceProvider container = await TestProgram.StartAsync(windowManager);
+        try
+        {
+            Assert.True(File.Exists(settingsPath));
+            var registrations = new ServiceCollection();
+            new DiContainerConfigurationService().ConfigureDiContainer(registrations, App.LoadConfiguration(), new RpsFileHandleService()).Dispose();
+            Assert.All(registrations.Where(registration => !registration.ServiceType.IsGenericTypeDefinition), registration => Assert.NotNull(container.GetService(registration.ServiceType)));
+            Assert.Same(windowManager, container.GetRequiredService<IWindowManager>());
+        }
+        finally { await TestProgram.EndAsync(container); }
     }
 
     [Fact]
-    public Task MainWindow_BindsEachPanelToItsViewModel_AndOpensTheUserSettingsFlyout() => Session.Dispatch<bool>(async () =>
+    public async Task Startup_ReplacesACorruptSettingsFile()
+    {
+        string settingsPath = new ControlSuitePathsService().GetUserSettingsPath();
+        Directory.CreateDirectory(Path.GetDirectoryName(settingsPath)!);
+        File.WriteAllText(settingsPath, "{ not json");
+
+        ServiceProvider container = await TestProgram.StartAsync(new TestWindowManager());
+        try
+        {
+            Assert.Equal(250000u, (await container.GetRequiredService<IUserSettingsRepository>().GetUserSettingsAsync()).TargetSampleRate_Hz);
+        }
+        finally { await TestProgram.EndAsync(container); }
+    }
+
+    [Fact]
+    public Task MainWindow_BindsEachPanelToItsViewModel_AndOpensTheUserSettingsFlyout() => TestProgram.Session.Dispatch<bool>(async () =>
     {
         var sink = new BindingErrorSink();
         Avalonia.Logging.Logger.Sink = sink;
         var windowManager = new WindowManager();
-        using ServiceProvider container = await _startAsync(windowManager);
+        ServiceProvider container = await TestProgram.StartAsync(windowManager);
         var vm = container.GetRequiredService<MainWindowViewModel>();
         var topBannerVm = (TopBannerViewModel)vm.TopBannerViewModel;
 
@@ -114,8 +106,9 @@ public class AppTests
         Assert.True(flyout.IsOpen);
         Assert.Same(topBannerVm.EditUserSettingsControlViewModel, ((EditUserSettingsControl)flyout.Content!).DataContext);
         Assert.Empty(sink.Errors);
+        Avalonia.Logging.Logger.Sink = null;
         window.Close();
-        await ProgramFixture.StopConnectingAsync(container.GetRequiredService<ControlSuiteDomain.Entities.Device.IDevice>()); // ends the connect retries
+        await TestProgram.EndAsync(container);
         return true;
     }, CancellationToken.None);
 }

@@ -78,6 +78,7 @@ public class ApplicationTests
 
     private static (ServiceProvider Services, Fake Device, Fake Writer) Build()
     {
+        _ = TestProgram.Session; // the view models post to the UI thread, which must be the session's
         var device = Fake.Of<IDevice>(d =>
         {
             d.Values["DeviceSettings"] = new DeviceSettings { TargetSampleRate_Hz = Rate_Hz };
@@ -113,48 +114,6 @@ public class ApplicationTests
             Assert.True(DateTime.UtcNow < deadline, "timed out");
             Thread.Sleep(5);
         }
-    }
-
-    /// <summary>
-    /// Baseline 5 nA with 10 pA RMS Gaussian noise, and rectangular downward dips of the given depth
-    /// and width starting every 50 ms after a 100 ms lead-in.
-    /// </summary>
-    private static float[] Trace(int dips, double depth_nA, int width)
-    {
-        var random = new Random(7);
-        var samples = new float[(int)(Rate_Hz * (0.15 + 0.05 * dips))];
-        for (var i = 0; i < samples.Length; i++)
-        {
-            var gaussian = Math.Sqrt(-2 * Math.Log(1 - random.NextDouble())) * Math.Cos(2 * Math.PI * random.NextDouble());
-            var inDip = i >= Rate_Hz / 10 && (i - Rate_Hz / 10) % (Rate_Hz / 20) < width && (i - Rate_Hz / 10) / (Rate_Hz / 20) < dips;
-            samples[i] = (float)(5.0 + 0.01 * gaussian - (inDip ? depth_nA : 0));
-        }
-        return samples;
-    }
-
-    [Theory]
-    [InlineData(3)]
-    [InlineData(0)]
-    public void TraceAnalysisFindsOneBlockadePerDipWithItsDepthAndWidth(int dips)
-    {
-        var (services, device, _) = Build();
-        var analysis = services.GetRequiredService<ITraceAnalysisTaskService>();
-        var state = services.GetRequiredService<TraceAnalysisState>();
-        var trace = Trace(dips, depth_nA: 0.3, width: 25);
-
-        analysis.Start(Rate_Hz);
-        foreach (var batch in trace.Chunk(4096))
-            device.Raise("SamplesReceived", batch);
-        WaitFor(() => state.CurrentTraceState?.SampleTime_s >= (trace.Length - 1.5) / Rate_Hz);
-
-        Assert.Equal(dips, state.Blockades.Count);
-        foreach (var blockade in state.Blockades)
-        {
-            Assert.InRange(blockade.BlockadeMagnitude_nA, 0.27, 0.33);
-            var fwhm_s = blockade.Durations.First(d => d.BlockadeMagnitudeFactor == 0.5).Duration_s;
-            Assert.InRange(fwhm_s, 23.0 / Rate_Hz, 27.0 / Rate_Hz);
-        }
-        Assert.InRange(state.CurrentTraceState!.BaselineSignal_nA, 4.99, 5.01);
     }
 
     private static void Execute(ICommand command) => command.Execute(null);

@@ -9,10 +9,12 @@ namespace ControlSuite.Tests;
 
 /// <summary>
 /// Runs the instrument stand-in with its own folder and serial-port file, and puts the programmer
-/// stand-in on PATH, for one test class.
+/// stand-in on PATH, for one test class; the variables are set back when it ends.
 /// </summary>
 public sealed class InstrumentStandInFixture : IDisposable
 {
+    private static readonly string[] Variables = ["INSTRUMENT_STANDIN_DIR", "WMI_WIN32_SERIALPORT_FILE", "PATH"];
+    private readonly Dictionary<string, string?> _savedVariables = Variables.ToDictionary(name => name, Environment.GetEnvironmentVariable);
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "device-tests-" + Guid.NewGuid().ToString("N"));
     private readonly List<string> _output = new();
     private readonly Process _process;
@@ -68,6 +70,8 @@ public sealed class InstrumentStandInFixture : IDisposable
         Send("quit");
         if (!_process.WaitForExit(5000))
             _process.Kill(true);
+        foreach (var (name, value) in _savedVariables)
+            Environment.SetEnvironmentVariable(name, value);
         Directory.Delete(_dir, true);
     }
 }

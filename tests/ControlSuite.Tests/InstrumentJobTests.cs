@@ -17,7 +17,6 @@ using DraroBex;
 using DraroBex.Views.TemplatedControls;
 using DraroBex.Views.UserControls;
 using Microsoft.Extensions.DependencyInjection;
-using NLog;
 using ScottPlot;
 using ScottPlot.Avalonia;
 
@@ -98,36 +97,6 @@ public class InstrumentJobTests(ProgramFixture program) : IClassFixture<ProgramF
     }
 
     [Fact]
-    public async Task Startup_ReplacesACorruptSettingsFile()
-    {
-        // A second program in a home of its own, with no instrument to find.
-        string[] names = ["HOME", "XDG_CONFIG_HOME", "WMI_WIN32_SERIALPORT_FILE"];
-        var saved = names.ToDictionary(name => name, Environment.GetEnvironmentVariable);
-        string home = Directory.CreateTempSubdirectory("corrupt-home-").FullName;
-        try
-        {
-            Environment.SetEnvironmentVariable("HOME", home);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
-            Environment.SetEnvironmentVariable("WMI_WIN32_SERIALPORT_FILE", Path.Combine(home, "serialports.txt"));
-            string settingsPath = new ControlSuitePathsService().GetUserSettingsPath();
-            Directory.CreateDirectory(Path.GetDirectoryName(settingsPath)!);
-            File.WriteAllText(settingsPath, "{ not json");
-
-            using var services = await App.RunStartupRoutineAsync(App.LoadConfiguration(), LogManager.GetCurrentClassLogger(), new TestWindowManager());
-            await ProgramFixture.StopConnectingAsync(services.GetRequiredService<ControlSuiteDomain.Entities.Device.IDevice>());
-
-            Assert.Equal(250000u, (await services.GetRequiredService<IUserSettingsRepository>().GetUserSettingsAsync()).TargetSampleRate_Hz);
-        }
-        finally
-        {
-            foreach (var (name, value) in saved)
-                Environment.SetEnvironmentVariable(name, value);
-            App.LoadConfiguration();
-            Directory.Delete(home, true);
-        }
-    }
-
-    [Fact]
     public void Instrument_ConnectsAtStart_ShowsDisconnectedWhenUnplugged_AndReconnectsByItself()
     {
         var controls = (DeviceControlsViewModel)MainWindow.DeviceControlsViewModel;
@@ -176,7 +145,7 @@ public class InstrumentJobTests(ProgramFixture program) : IClassFixture<ProgramF
     }
 
     [Fact]
-    public Task DeviceControls_RefuseBadEntries_ApplySendsTheTargets_AndZeroSetsThePressureToZero() => AppTests.Session.Dispatch(async () =>
+    public Task DeviceControls_RefuseBadEntries_ApplySendsTheTargets_AndZeroSetsThePressureToZero() => TestProgram.Session.Dispatch(async () =>
     {
         var controls = (DeviceControlsViewModel)MainWindow.DeviceControlsViewModel;
         var device = program.Device;
@@ -214,7 +183,7 @@ public class InstrumentJobTests(ProgramFixture program) : IClassFixture<ProgramF
     }, CancellationToken.None);
 
     [Fact]
-    public Task SampleRateSelection_AppliesTheRate_AndKeepsItInTheUserSettings() => AppTests.Session.Dispatch(async () =>
+    public Task SampleRateSelection_AppliesTheRate_AndKeepsItInTheUserSettings() => TestProgram.Session.Dispatch(async () =>
     {
         Window window = Show(new EditUserSettingsControl { DataContext = UserSettings });
         var comboBox = window.GetVisualDescendants().OfType<ComboBox>().Single();
@@ -232,7 +201,7 @@ public class InstrumentJobTests(ProgramFixture program) : IClassFixture<ProgramF
     }, CancellationToken.None);
 
     [Fact]
-    public Task FirmwareUpdate_FlashesAndReconnectsWithTheNewVersion_CancelDoesNothing() => AppTests.Session.Dispatch(async () =>
+    public Task FirmwareUpdate_FlashesAndReconnectsWithTheNewVersion_CancelDoesNothing() => TestProgram.Session.Dispatch(async () =>
     {
         Window window = Show(new EditUserSettingsControl { DataContext = UserSettings });
         var update = window.GetVisualDescendants().OfType<BrirorexTextButton>().Single();
@@ -257,7 +226,7 @@ public class InstrumentJobTests(ProgramFixture program) : IClassFixture<ProgramF
     }, CancellationToken.None);
 
     [Fact]
-    public Task TracePlot_Scrolls_ZoomsWithinLimits_FollowsTheBaseline_ResetsZoom_AndSavesAnImage() => AppTests.Session.Dispatch(async () =>
+    public Task TracePlot_Scrolls_ZoomsWithinLimits_FollowsTheBaseline_ResetsZoom_AndSavesAnImage() => TestProgram.Session.Dispatch(async () =>
     {
         var tracePlot = (ITracePlotViewModel)LiveDisplay.TracePlotViewModel;
         var zoom = tracePlot.ZoomManager;

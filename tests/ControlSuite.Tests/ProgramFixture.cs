@@ -1,15 +1,76 @@
+using System.Reflection;
+using Avalonia;
+using Avalonia.Headless;
 using ControlSuiteApplication.Services;
 using ControlSuiteDomain.Entities.Device;
 using ControlSuiteDomain.ValueObjects;
 using ControlSuiteInfrastructure.Services;
+using ControlSuiteInfrastructure.Services.DeviceComms;
 using DraroBex;
 using Microsoft.Extensions.DependencyInjection;
 using NLog;
+using ReactiveUI.Avalonia;
 
 // The tests share process-wide environment variables (HOME, WMI_WIN32_SERIALPORT_FILE, ...).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ControlSuite.Tests;
+
+/// <summary>
+/// Starts and ends the program as App starts it, in this process. Before the first program starts
+/// it sets the run's environment (a temporary home, a serial-port list with no instrument) and the
+/// one headless Avalonia session that every UI test dispatches to.
+/// </summary>
+public static class TestProgram
+{
+    public static class HeadlessApp
+    {
+        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>()
+            .UseHeadless(new AvaloniaHeadlessPlatformOptions())
+            .UseReactiveUI(_ => { });
+    }
+
+    private sealed class NoInstrument : IPacketRouterFactory
+    {
+        public IPacketRouter CreatePacketRouter() => throw new IOException("This program has ended: it finds no instrument.");
+    }
+
+    /// <summary>
+    /// One Application and UI thread for the whole run, set up here before any program exists. Set
+    /// up anew for each test, the UI dispatcher went to whichever program thread touched it first
+    /// in between, and a view left bound to a running program then threw on that thread.
+    /// </summary>
+    public static HeadlessUnitTestSession Session { get; }
+
+    static TestProgram()
+    {
+        string home = Directory.CreateTempSubdirectory("drarobex-home-").FullName;
+        Environment.SetEnvironmentVariable("HOME", home);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, ".config")).FullName);
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
+        // No serial port is listed, so a program started here finds no instrument.
+        Environment.SetEnvironmentVariable("WMI_WIN32_SERIALPORT_FILE", Path.Combine(home, "serialports.txt"));
+        Session = HeadlessUnitTestSession.StartNew(typeof(HeadlessApp), AvaloniaTestIsolationLevel.PerAssembly);
+        Session.Dispatch(() => { }, CancellationToken.None).GetAwaiter().GetResult();
+    }
+
+    public static Task<ServiceProvider> StartAsync(IWindowManager windowManager)
+        => App.RunStartupRoutineAsync(App.LoadConfiguration(), LogManager.GetCurrentClassLogger(), windowManager);
+
+    /// <summary>
+    /// Ends a program of this process: it keeps retrying a missing instrument for ever, reading the
+    /// serial-port list each time, so its device is given a router factory that finds none before
+    /// its link is closed; no retry of it can then take a later test's instrument.
+    /// </summary>
+    public static async Task EndAsync(ServiceProvider services)
+    {
+        var device = services.GetRequiredService<IDevice>();
+        typeof(Device).GetField("_packetRouterFactory", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(device, new NoInstrument());
+        await device.DisconnectAsync();
+        await services.GetRequiredService<ITraceAnalysisTaskService>().StopAsync().WaitAsync(TimeSpan.FromSeconds(5));
+        await services.DisposeAsync();
+    }
+}
 
 /// <summary>
 /// A window manager for the program under test: the pickers give what the test sets, and the
@@ -38,13 +99,13 @@ public sealed class TestWindowManager : IWindowManager
 }
 
 /// <summary>
-/// The program as App starts it, with the instrument stand-in plugged in: a temporary home, the
+/// The program as App starts it, with the instrument stand-in plugged in: a home of its own, the
 /// startup routine run with a <see cref="TestWindowManager"/>, and the instrument connected and
 /// sampling. One per test class (IClassFixture).
 /// </summary>
 public sealed class ProgramFixture : IDisposable
 {
-    private static readonly string[] SharedVariables = ["HOME", "XDG_CONFIG_HOME", "WMI_WIN32_SERIALPORT_FILE", "INSTRUMENT_STANDIN_DIR", "PATH"];
+    private static readonly string[] HomeVariables = ["HOME", "XDG_CONFIG_HOME"];
     private readonly Dictionary<string, string?> _savedVariables;
     private readonly string _home;
     private int _sampleBatches;
@@ -56,10 +117,8 @@ public sealed class ProgramFixture : IDisposable
 
     public ProgramFixture()
     {
-        // AppTests' headless session sets these variables when it starts; start it first so that it
-        // cannot overwrite ours in the middle of a test.
-        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(AppTests).TypeHandle);
-        _savedVariables = SharedVariables.ToDictionary(name => name, Environment.GetEnvironmentVariable);
+        _ = TestProgram.Session; // the run's environment first, then this program's home over it
+        _savedVariables = HomeVariables.ToDictionary(name => name, Environment.GetEnvironmentVariable);
         _home = Directory.CreateTempSubdirectory("program-home-").FullName;
         Environment.SetEnvironmentVariable("HOME", _home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(_home, ".config")).FullName);
@@ -69,8 +128,7 @@ public sealed class ProgramFixture : IDisposable
         // the command replies come late.
         ThreadPool.SetMinThreads(64, 64);
 
-        Services = App.RunStartupRoutineAsync(App.LoadConfiguration(), LogManager.GetCurrentClassLogger(), WindowManager)
-            .WaitAsync(TimeSpan.FromSeconds(30)).GetAwaiter().GetResult();
+        Services = TestProgram.StartAsync(WindowManager).WaitAsync(TimeSpan.FromSeconds(30)).GetAwaiter().GetResult();
         Device.SamplesReceived += (_, _) => Interlocked.Increment(ref _sampleBatches);
         WaitUntilSampling();
     }
@@ -84,27 +142,11 @@ public sealed class ProgramFixture : IDisposable
 
     public static void WaitFor(Func<bool> condition, double seconds = 5) => InstrumentStandInFixture.WaitFor(condition, seconds);
 
-    /// <summary>
-    /// Ends the connection service's connect retries: a disconnect ends them, and it is repeated
-    /// until a retry started by the last status change has begun.
-    /// </summary>
-    public static async Task StopConnectingAsync(IDevice device)
-    {
-        for (int i = 0; i < 12; i++)
-        {
-            await device.DisconnectAsync();
-            await Task.Delay(250);
-        }
-    }
-
     public void Dispose()
     {
-        // Unplugged, the connection service starts retrying; the retries are ended so that they
-        // cannot take the next fixture's instrument.
+        // The instrument goes first, so that no connect of this program can still reach it.
         Instrument.Dispose();
-        StopConnectingAsync(Device).Wait();
-        Services.GetRequiredService<ITraceAnalysisTaskService>().StopAsync().Wait(5000);
-        Services.Dispose();
+        TestProgram.EndAsync(Services).Wait();
         foreach (var (name, value) in _savedVariables)
             Environment.SetEnvironmentVariable(name, value);
         try { Directory.Delete(_home, true); } catch (IOException) { }

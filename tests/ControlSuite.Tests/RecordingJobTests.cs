@@ -23,7 +23,6 @@ using DraroBex.Views;
 using DraroBex.Views.TemplatedControls;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
-using NLog;
 
 namespace ControlSuite.Tests;
 
@@ -268,6 +267,40 @@ public class RecordingJobTests : IClassFixture<ProgramFixture>, IDisposable
     }
 
     [Fact]
+    public Task CancelConfirmation_AfterYesWithDontAskAgain_IsNotAskedAgain_AfterNoItIs() => TestProgram.Session.Dispatch(async () =>
+    {
+        var windowManager = new WindowManager();
+        windowManager.OpenMainWindow(_program.Services);
+        Window main = windowManager.MainWindow!;
+        void ClickOn(Window window, Control control)
+        {
+            Point centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+            window.MouseDown(centre, MouseButton.Left);
+            window.MouseUp(centre, MouseButton.Left);
+            Dispatcher.UIThread.RunJobs();
+        }
+
+        // The box ticked and then No remembers nothing; ticked and then Yes is remembered.
+        foreach (bool yes in new[] { false, true })
+        {
+            Task<bool> asked = windowManager.ConfirmCancelRecordingAsync();
+            Dispatcher.UIThread.RunJobs();
+            var dialog = main.OwnedWindows.OfType<CancelRecordingConfirmationWindow>().Single();
+            var viewModel = (CancelRecordingConfirmationViewModel)dialog.DataContext!;
+            ClickOn(dialog, dialog.GetVisualDescendants().OfType<CheckBox>().Single());
+            ClickOn(dialog, dialog.GetVisualDescendants().OfType<BrirorexTextButton>().Single(b => b.DataContext == (yes ? viewModel.YesButton : viewModel.NoButton)));
+            Assert.Equal(yes, await asked);
+        }
+
+        Task<bool> next = windowManager.ConfirmCancelRecordingAsync();
+        Dispatcher.UIThread.RunJobs();
+        Assert.Empty(main.OwnedWindows);
+        Assert.True(await next);
+        main.Close();
+        return true;
+    }, CancellationToken.None);
+
+    [Fact]
     public void LidOpened_PausesTheRecording_AndOnceClosedItCanBeResumed()
     {
         StartRecording("lid");
@@ -334,8 +367,7 @@ public class RecordingJobTests : IClassFixture<ProgramFixture>, IDisposable
             foreach (bool recovers in new[] { true, false })
             {
                 var windowManager = new TestWindowManager();
-                using var next = await App.RunStartupRoutineAsync(App.LoadConfiguration(), LogManager.GetCurrentClassLogger(), windowManager);
-                await ProgramFixture.StopConnectingAsync(next.GetRequiredService<ControlSuiteDomain.Entities.Device.IDevice>());
+                await TestProgram.EndAsync(await TestProgram.StartAsync(windowManager));
                 string recovered = Path.Combine(_output, "Recovered Recordings");
                 Assert.Equal(recovers ? [recovered] : [], windowManager.RecoveredRecordings);
                 Assert.Single(Directory.GetFiles(recovered, "killed_*_recovered.idf2"));
@@ -424,10 +456,10 @@ public class RecordingControlTests
     }
 
     [Fact]
-    public Task RecordingPanel_FocusesTheFirstInvalidField_AddsElectrolyteTypes_AndTellsOfARecoveredRecording() => AppTests.Session.Dispatch<bool>(async () =>
+    public Task RecordingPanel_FocusesTheFirstInvalidField_AddsElectrolyteTypes_AndTellsOfARecoveredRecording() => TestProgram.Session.Dispatch<bool>(async () =>
     {
         var windowManager = new WindowManager();
-        using ServiceProvider container = await App.RunStartupRoutineAsync(App.LoadConfiguration(), LogManager.GetCurrentClassLogger(), windowManager);
+        ServiceProvider container = await TestProgram.StartAsync(windowManager);
         windowManager.OpenRecordingRecoveredWindow("/recovered"); // as the startup routine does, before the main window opens
         Dispatcher.UIThread.RunJobs();
         windowManager.OpenMainWindow(container);
@@ -451,7 +483,7 @@ public class RecordingControlTests
         Assert.Contains("KCl 1M", ((IEnumerable<ElectrolyteTypeComboBoxItemViewModel>)combo.ItemsSource!).Select(item => item.Name));
 
         window.Close();
-        await ProgramFixture.StopConnectingAsync(container.GetRequiredService<ControlSuiteDomain.Entities.Device.IDevice>()); // ends the connect retries
+        await TestProgram.EndAsync(container);
         return true;
     }, CancellationToken.None);
 }
