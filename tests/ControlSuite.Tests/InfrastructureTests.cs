@@ -10,25 +10,9 @@ namespace ControlSuite.Tests;
 // instrument, in a home of its own.
 public class InfrastructureTests : IDisposable
 {
-    private static readonly string[] HomeVariables = ["HOME", "XDG_CONFIG_HOME"];
-    private readonly Dictionary<string, string?> _savedVariables;
-    private readonly string _home;
+    private readonly TestHome _home = new("infra-home-");
 
-    public InfrastructureTests()
-    {
-        _ = TestProgram.Session; // the run's environment first, then this test's home over it
-        _savedVariables = HomeVariables.ToDictionary(name => name, Environment.GetEnvironmentVariable);
-        _home = Directory.CreateTempSubdirectory("infra-home-").FullName;
-        Environment.SetEnvironmentVariable("HOME", _home);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(_home, ".config")).FullName);
-    }
-
-    public void Dispose()
-    {
-        foreach (var (name, value) in _savedVariables)
-            Environment.SetEnvironmentVariable(name, value);
-        Directory.Delete(_home, true);
-    }
+    public void Dispose() => _home.Dispose();
 
     private static readonly DeviceSettings _deviceSettings = new()
         { TargetPressure_Pa = 120, TargetVoltage_mV = 450, TargetSampleRate_Hz = 500000, TargetCurrentRangeHigh = false };

@@ -50,7 +50,7 @@ public class InstrumentJobTests(ProgramFixture program) : IClassFixture<ProgramF
         return window;
     }
 
-    private static void Click(Window window, Control control)
+    internal static void Click(Window window, Control control)
     {
         Point centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
         window.MouseDown(centre, MouseButton.Left);

@@ -105,9 +105,7 @@ public sealed class TestWindowManager : IWindowManager
 /// </summary>
 public sealed class ProgramFixture : IDisposable
 {
-    private static readonly string[] HomeVariables = ["HOME", "XDG_CONFIG_HOME"];
-    private readonly Dictionary<string, string?> _savedVariables;
-    private readonly string _home;
+    private readonly TestHome _home;
     private int _sampleBatches;
 
     public InstrumentStandInFixture Instrument { get; }
@@ -117,11 +115,7 @@ public sealed class ProgramFixture : IDisposable
 
     public ProgramFixture()
     {
-        _ = TestProgram.Session; // the run's environment first, then this program's home over it
-        _savedVariables = HomeVariables.ToDictionary(name => name, Environment.GetEnvironmentVariable);
-        _home = Directory.CreateTempSubdirectory("program-home-").FullName;
-        Environment.SetEnvironmentVariable("HOME", _home);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(_home, ".config")).FullName);
+        _home = new TestHome("program-home-");
         Instrument = new InstrumentStandInFixture();
         // Each packet router holds a pool thread on its serial read, and a router left by a
         // firmware update keeps its thread: without spare threads the 500 ms sample time-out and
@@ -147,8 +141,33 @@ public sealed class ProgramFixture : IDisposable
         // The instrument goes first, so that no connect of this program can still reach it.
         Instrument.Dispose();
         TestProgram.EndAsync(Services).Wait();
+        _home.Dispose();
+    }
+}
+
+/// <summary>
+/// A temporary home for the programs of one test or fixture (their settings, logs and output),
+/// set over the run's home, which is set back when it ends.
+/// </summary>
+public sealed class TestHome : IDisposable
+{
+    private static readonly string[] Variables = ["HOME", "XDG_CONFIG_HOME"];
+    private readonly Dictionary<string, string?> _savedVariables;
+    private readonly string _path;
+
+    public TestHome(string prefix)
+    {
+        _ = TestProgram.Session; // the run's environment first, then this home over it
+        _savedVariables = Variables.ToDictionary(name => name, Environment.GetEnvironmentVariable);
+        _path = Directory.CreateTempSubdirectory(prefix).FullName;
+        Environment.SetEnvironmentVariable("HOME", _path);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(_path, ".config")).FullName);
+    }
+
+    public void Dispose()
+    {
         foreach (var (name, value) in _savedVariables)
             Environment.SetEnvironmentVariable(name, value);
-        try { Directory.Delete(_home, true); } catch (IOException) { }
+        try { Directory.Delete(_path, true); } catch (IOException) { }
     }
 }

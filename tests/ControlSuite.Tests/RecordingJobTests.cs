@@ -272,14 +272,6 @@ public class RecordingJobTests : IClassFixture<ProgramFixture>, IDisposable
         var windowManager = new WindowManager();
         windowManager.OpenMainWindow(_program.Services);
         Window main = windowManager.MainWindow!;
-        void ClickOn(Window window, Control control)
-        {
-            Point centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
-            window.MouseDown(centre, MouseButton.Left);
-            window.MouseUp(centre, MouseButton.Left);
-            Dispatcher.UIThread.RunJobs();
-        }
-
         // The box ticked and then No remembers nothing; ticked and then Yes is remembered.
         foreach (bool yes in new[] { false, true })
         {
@@ -287,8 +279,8 @@ public class RecordingJobTests : IClassFixture<ProgramFixture>, IDisposable
             Dispatcher.UIThread.RunJobs();
             var dialog = main.OwnedWindows.OfType<CancelRecordingConfirmationWindow>().Single();
             var viewModel = (CancelRecordingConfirmationViewModel)dialog.DataContext!;
-            ClickOn(dialog, dialog.GetVisualDescendants().OfType<CheckBox>().Single());
-            ClickOn(dialog, dialog.GetVisualDescendants().OfType<BrirorexTextButton>().Single(b => b.DataContext == (yes ? viewModel.YesButton : viewModel.NoButton)));
+            InstrumentJobTests.Click(dialog, dialog.GetVisualDescendants().OfType<CheckBox>().Single());
+            InstrumentJobTests.Click(dialog, dialog.GetVisualDescendants().OfType<BrirorexTextButton>().Single(b => b.DataContext == (yes ? viewModel.YesButton : viewModel.NoButton)));
             Assert.Equal(yes, await asked);
         }
 
@@ -447,14 +439,6 @@ public class RecordingControlTests
         Assert.True(done());
     }
 
-    private static void ClickOn(Window window, Control control)
-    {
-        Point centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
-        window.MouseDown(centre, MouseButton.Left);
-        window.MouseUp(centre, MouseButton.Left);
-        Dispatcher.UIThread.RunJobs();
-    }
-
     [Fact]
     public Task RecordingPanel_FocusesTheFirstInvalidField_AddsElectrolyteTypes_AndTellsOfARecoveredRecording() => TestProgram.Session.Dispatch<bool>(async () =>
     {
@@ -474,7 +458,7 @@ public class RecordingControlTests
         Pump(() => window.FocusManager!.GetFocusedElement() is TextBox { DataContext: var field } && field == form.SampleIdViewModel);
 
         var combo = window.GetVisualDescendants().OfType<ElectrolyteTypeComboBox>().Single();
-        ClickOn(window, ((DockPanel)combo.Parent!).Children.OfType<Button>().Single());
+        InstrumentJobTests.Click(window, ((DockPanel)combo.Parent!).Children.OfType<Button>().Single());
         Pump(() => window.FocusManager!.GetFocusedElement() is TextBox { IsVisible: true, Watermark: "Enter Electrolyte Name" });
         window.KeyTextInput("KCl 1M");
         window.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
