@@ -17,6 +17,8 @@ using DraroBex;
 using DraroBex.Views.TemplatedControls;
 using DraroBex.Views.UserControls;
 using Microsoft.Extensions.DependencyInjection;
+using NLog;
+using NLog.Targets;
 using ScottPlot;
 using ScottPlot.Avalonia;
 
@@ -170,12 +172,14 @@ public class InstrumentJobTests(ProgramFixture program) : IClassFixture<ProgramF
         Type(window, pressure, "50");
         Assert.False(MessageShown());
         await UntilAsync(() => apply.IsEffectivelyEnabled);
+        Task applied = ProgramFixture.NextEnd(apply.Command!);
         Click(window, apply);
-        await UntilAsync(() => device.LiveVoltage == 100 && device.LivePressure == 50);
+        await UntilAsync(() => applied.IsCompleted && device.LiveVoltage == 100 && device.LivePressure == 50);
 
         await UntilAsync(() => zero.IsEffectivelyEnabled);
+        Task zeroed = ProgramFixture.NextEnd(zero.Command!);
         Click(window, zero);
-        await UntilAsync(() => device.LivePressure == 0 && pressure.Text == "0");
+        await UntilAsync(() => zeroed.IsCompleted && device.LivePressure == 0 && pressure.Text == "0");
         Assert.Equal(100, device.DeviceSettings.TargetVoltage_mV);
         window.Close();
         await ApplyAsync(0, 0);
@@ -189,13 +193,23 @@ public class InstrumentJobTests(ProgramFixture program) : IClassFixture<ProgramF
         var comboBox = window.GetVisualDescendants().OfType<ComboBox>().Single();
         var userSettings = program.Services.GetRequiredService<IUserSettingsRepository>();
         await UntilAsync(() => comboBox.IsEffectivelyEnabled);
+        // The selection starts an update that nothing awaits; its last step logs this line.
+        int updatesEnded = 0;
+        LogManager.Configuration!.AddRuleForOneLevel(NLog.LogLevel.Info, new MethodCallTarget("updates-ended", (logEvent, _) =>
+        {
+            if (logEvent.FormattedMessage == "Updated trace analysis to reflect new sample rate")
+                Interlocked.Increment(ref updatesEnded);
+        }), typeof(UpdateDeviceSettingsAction).FullName!);
+        LogManager.ReconfigExistingLoggers();
 
         comboBox.SelectedItem = SampleRates.Rate500KSps;
 
-        await UntilAsync(() => program.Device.DeviceSettings.TargetSampleRate_Hz == 500000);
+        await UntilAsync(() => updatesEnded == 1);
+        Assert.Equal(500000u, program.Device.DeviceSettings.TargetSampleRate_Hz);
         Assert.Equal(500000u, (await userSettings.GetUserSettingsAsync()).TargetSampleRate_Hz);
         comboBox.SelectedItem = SampleRates.Rate250KSps;
-        await UntilAsync(() => program.Device.DeviceSettings.TargetSampleRate_Hz == 250000);
+        await UntilAsync(() => updatesEnded == 2);
+        Assert.Equal(250000u, program.Device.DeviceSettings.TargetSampleRate_Hz);
         window.Close();
         return true;
     }, CancellationToken.None);

@@ -1,4 +1,7 @@
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Reflection;
+using System.Windows.Input;
 using Avalonia;
 using Avalonia.Headless;
 using ControlSuiteApplication.Services;
@@ -9,6 +12,7 @@ using ControlSuiteInfrastructure.Services.DeviceComms;
 using DraroBex;
 using Microsoft.Extensions.DependencyInjection;
 using NLog;
+using ReactiveUI;
 using ReactiveUI.Avalonia;
 
 // The tests share process-wide environment variables (HOME, WMI_WIN32_SERIALPORT_FILE, ...).
@@ -135,6 +139,14 @@ public sealed class ProgramFixture : IDisposable
     }
 
     public static void WaitFor(Func<bool> condition, double seconds = 5) => InstrumentStandInFixture.WaitFor(condition, seconds);
+
+    /// <summary>
+    /// Ends when the command's next run has ended; taken before the click, and heard on the UI
+    /// thread. A test that went on once the device showed the new values left the rest of the
+    /// command running into a later test.
+    /// </summary>
+    public static Task NextEnd(ICommand command) =>
+        ((IReactiveCommand)command).IsExecuting.SkipWhile(running => !running).FirstAsync(running => !running).ToTask();
 
     public void Dispose()
     {

@@ -53,8 +53,15 @@ public class RecordingJobTests : IClassFixture<ProgramFixture>, IDisposable
         if (program.Device.DeviceSettings.TargetVoltage_mV != 100)
         {
             controls.StagedVoltageViewModel.EnteredValue = "100";
-            Click(controls.ApplyDeviceSettingsButtonViewModel.ClickAction);
-            WaitFor(() => program.Device.DeviceSettings.TargetVoltage_mV == 100);
+            // Applied on the UI thread, as the button does; the command's end is heard there.
+            TestProgram.Session.Dispatch(async () =>
+            {
+                Task applied = ProgramFixture.NextEnd(controls.ApplyDeviceSettingsButtonViewModel.ClickAction!);
+                Click(controls.ApplyDeviceSettingsButtonViewModel.ClickAction!);
+                await applied.WaitAsync(TimeSpan.FromSeconds(15));
+                return true;
+            }, CancellationToken.None).Wait();
+            Assert.Equal(100, program.Device.DeviceSettings.TargetVoltage_mV);
         }
         Details.OutputDirectoryPath = _output;
     }
