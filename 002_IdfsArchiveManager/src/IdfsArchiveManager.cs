@@ -29,15 +29,23 @@ namespace IdfsArchiveManager
         public static Archive CreateAndOpen(string archivePath)
         {
             SolFSStorage solFsStorage = _createStorage(archivePath);
-            // omCreateNew is meant for a new file, while Open below uses omOpenExisting for a
-            // storage that already exists.
-            solFsStorage.Open(StorageOpenMode.omCreateNew);
-
-            // Writes a small "VCA" entry at the storage root while the new storage is still open.
-            using (var file = new SolFSStream(solFsStorage, "VCA", true, false, true, true, true, "", SolFSEncryption.ecNoEncryption, 0, SolFSCompression.cmNone, 1, 16))
-            using (TextWriter writer = new StreamWriter(file))
+            try
             {
-                writer.Write("VCA");
+                // omCreateNew is meant for a new file, while Open below uses omOpenExisting for a
+                // storage that already exists.
+                solFsStorage.Open(StorageOpenMode.omCreateNew);
+
+                // Writes a small "VCA" entry at the storage root while the new storage is still open.
+                using (var file = new SolFSStream(solFsStorage, "VCA", true, false, true, true, true, "", SolFSEncryption.ecNoEncryption, 0, SolFSCompression.cmNone, 1, 16))
+                using (TextWriter writer = new StreamWriter(file))
+                {
+                    writer.Write("VCA");
+                }
+            }
+            catch
+            {
+                solFsStorage.Dispose();
+                throw;
             }
             // The returned Archive owns the storage, and disposing it disposes the storage.
             return new Archive(archivePath, solFsStorage);
@@ -204,7 +212,8 @@ namespace IdfsArchiveManager
                         // An inherited handle can arrive at whatever offset the parent process
                         // left it, so rewind before copying to store the file from its first byte.
                         recordingFileStream.Position = 0;
-                        archive.Add(recordingFileStream, addCommandArguments[2]);
+                        if (!archive.Add(recordingFileStream, addCommandArguments[2]))
+                            return 1;
                     }
                 }
                 catch (Exception e)
@@ -227,7 +236,8 @@ namespace IdfsArchiveManager
                     using (var recordingFileStream = File.Open(addCommandArguments[2], FileMode.Open, FileAccess.Read))
                     using (var archive = Archive.Open(addCommandArguments[0]))
                     {
-                        archive.Add(recordingFileStream, addCommandArguments[1]);
+                        if (!archive.Add(recordingFileStream, addCommandArguments[1]))
+                            return 1;
                     }
                 }
                 catch (Exception e)
@@ -287,7 +297,8 @@ namespace IdfsArchiveManager
                         // For a bare name such as "a.vcax" this yields an empty directory, and the
                         // stored path becomes the separator followed by the name.
                         var sourceFileDirectory = Path.GetDirectoryName(sourceFilePath);
-                        archive.ExtractFileToPath(sourceFileName, sourceFileDirectory, outputDirectoryPath);
+                        if (!archive.ExtractFileToPath(sourceFileName, sourceFileDirectory, outputDirectoryPath))
+                            return 1;
                     }
                 }
             }

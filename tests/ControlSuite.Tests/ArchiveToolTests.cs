@@ -59,6 +59,23 @@ public class ArchiveToolTests : IDisposable
         Assert.Equal(File.ReadAllBytes(vcax), File.ReadAllBytes(Path.Combine(one, "rec1.vcax")));
     }
 
+    [Fact]
+    public void FailedCopy_ExitsWithError()
+    {
+        var archive = Path.Combine(_dir, "a.idf2");
+        var vcax = WriteFile("rec1.vcax", [1, 2, 3]);
+        var sep = Path.DirectorySeparatorChar;
+        Assert.Equal(0, Tool("create", archive).ExitCode);
+
+        // The archive has no "Missing" folder to copy into, and no RawData/none.vcax to extract.
+        var add = Tool("add", archive, $"Missing{sep}rec1.vcax", vcax);
+        var byHandle = Run("/bin/sh", "-c", "exec dotnet \"$0\" add --handle \"$1\" \"$2\" 3 3<\"$3\"",
+            ToolDll, archive, $"Missing{sep}rec1.vcax", vcax);
+        var extractOne = Tool("extract", archive, _dir, $"RawData{sep}none.vcax");
+
+        Assert.Equal([1, 1, 1], new[] { add.ExitCode, byHandle.ExitCode, extractOne.ExitCode });
+    }
+
     [Theory]
     [InlineData("")]
     [InlineData("add")]

@@ -19,8 +19,8 @@ namespace ControlSuiteDomain.Entities
         {
             // The step is set before Resize, which fills TimeBuffer from it.
             _timeStep = 1.0f / sampleRate;
-            // Single-element arrays so the first Resize can read TimeBuffer[_currentIndex] without
-            // an index error.
+            // Single-element arrays so the buffers are never null before the first Resize replaces
+            // them.
             _dataBuffer = new float[1];
             _timeBuffer = new float[1];
             Resize(sampleRate, 10.0);
@@ -51,7 +51,7 @@ namespace ControlSuiteDomain.Entities
             {
                 // Time reached so far is carried into TimeOffset so the time axis keeps rising
                 // across resizes.
-                TimeOffset += TimeBuffer[_currentIndex];
+                TimeOffset += _currentIndex == 0 ? 0 : TimeBuffer[_currentIndex - 1];
                 int totalSamples = (int)(sampleRate * bufferSizeSeconds);
                 // Rounded up to whole packets, e.g. 250000 Hz * 10 s = 2500000 with 508-sample
                 // packets gives 4922 * 508 = 2500376.
