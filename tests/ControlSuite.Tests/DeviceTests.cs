@@ -4,6 +4,7 @@ using ControlSuiteDomain.ValueObjects;
 using ControlSuiteInfrastructure.Services.DeviceComms;
 using ControlSuiteInfrastructure.Services.FirmwareUpdates;
 using Microsoft.Extensions.Logging.Abstractions;
+using RpsCommonDomain.TraceAnalysis.Helpers;
 
 namespace ControlSuite.Tests;
 
@@ -89,20 +90,29 @@ public class DeviceTests(InstrumentStandInFixture instrument) : IClassFixture<In
     };
 
     // Built as ServiceRegister registers it.
-    private static async Task<Device> ConnectAsync()
-    {
-        var device = new Device(new WindowsPacketRouterFactory(), new CommandPacketFactory(),
-            new Stm32ProgrammerServiceManager(NullLogger<Stm32ProgrammerServiceManager>.Instance), NullLogger<Device>.Instance);
-        await device.ConnectAsync().WaitAsync(TimeSpan.FromSeconds(10));
-        return device;
-    }
+    private static Device NewDevice() => new(new WindowsPacketRouterFactory(), new CommandPacketFactory(),
+        new Stm32ProgrammerServiceManager(NullLogger<Stm32ProgrammerServiceManager>.Instance), NullLogger<Device>.Instance);
+
+    private static Task<Device> ConnectAsync() =>
+        SetUpAsync(NewDevice(), device => device.ConnectAsync().WaitAsync(TimeSpan.FromSeconds(10)));
 
     // As ConnectionService does after connecting.
-    private static async Task<Device> StartSamplingAsync()
+    private static async Task<Device> StartSamplingAsync() => await SetUpAsync(await ConnectAsync(), async device =>
     {
-        var device = await ConnectAsync();
         await device.UpdateDeviceSettingsAsync(Settings);
         await device.SendStartSamplingCommandAsync();
+    });
+
+    // A step that fails (a reply late on a busy machine) closes the port, which a later test's
+    // connect would otherwise share.
+    private static async Task<Device> SetUpAsync(Device device, Func<Device, Task> step)
+    {
+        try { await step(device); }
+        catch
+        {
+            await device.DisconnectAsync();
+            throw;
+        }
         return device;
     }
 
@@ -191,6 +201,77 @@ public class DeviceTests(InstrumentStandInFixture instrument) : IClassFixture<In
         {
             instrument.Send("resume");
             await device.DisconnectAsync();
+        }
+    }
+
+    [Fact]
+    public async Task ChangedSampleRate_IsFilteredForTheNewRate()
+    {
+        var device = await ConnectAsync();
+        try
+        {
+            await device.UpdateDeviceSettingsAsync(new DeviceSettings
+            {
+                TargetVoltage_mV = 500, TargetPressure_Pa = 100, TargetCurrentRangeHigh = true, TargetSampleRate_Hz = 125000
+            });
+            await device.SendStartSamplingCommandAsync();
+            // The same 20 kHz filter built for 125 kHz, run over the same samples; its start-up
+            // differences have died out after the first packets.
+            var reference = new SampleFilter(125000, 20000);
+            float[] expected = [];
+            int batches = 0;
+            double largestDifference = 0;
+            device.SamplesReceived += (_, samples) => expected = reference.ApplyBesselFilter(samples);
+            device.FilteredSamplesReceived += (_, filtered) =>
+            {
+                if (Interlocked.Increment(ref batches) > 3)
+                    largestDifference = Math.Max(largestDifference, filtered.Zip(expected, (a, b) => Math.Abs(a - b)).Max());
+            };
+
+            InstrumentStandInFixture.WaitFor(() => Volatile.Read(ref batches) > 8);
+            Assert.InRange(largestDifference, 0, 0.001);
+        }
+        finally { await device.DisconnectAsync(); }
+    }
+
+    [Fact]
+    public async Task UnpluggedInstrument_IsReportedDisconnected()
+    {
+        var device = await ConnectAsync();
+        int plugCount = instrument.PlugCount;
+        try
+        {
+            instrument.Send("unplug");
+            InstrumentStandInFixture.WaitFor(() => device.ConnectionState == ConnectionStatusType.Disconnected);
+        }
+        finally
+        {
+            await device.DisconnectAsync();
+            instrument.Send("plug");
+            InstrumentStandInFixture.WaitFor(() => instrument.PlugCount > plugCount);
+        }
+    }
+
+    [Fact]
+    public async Task Disconnecting_WhileNoInstrumentIsFound_EndsTheConnect()
+    {
+        int plugCount = instrument.PlugCount;
+        instrument.Send("unplug");
+        InstrumentStandInFixture.WaitFor(() => !File.Exists(Path.Combine(Environment.GetEnvironmentVariable("INSTRUMENT_STANDIN_DIR")!, "tty")));
+        var device = NewDevice();
+        try
+        {
+            var connecting = device.ConnectAsync();
+            await Task.Delay(1500); // retrying: no port is listed
+            await device.DisconnectAsync();
+
+            await Assert.ThrowsAsync<OperationCanceledException>(() => connecting.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(ConnectionStatusType.Disconnected, device.ConnectionState);
+        }
+        finally
+        {
+            instrument.Send("plug");
+            InstrumentStandInFixture.WaitFor(() => instrument.PlugCount > plugCount);
         }
     }
 

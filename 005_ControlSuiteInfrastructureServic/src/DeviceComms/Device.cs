@@ -153,14 +153,15 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
             DeviceSettings.TargetVoltage_mV = 0;
             DeviceSettings.TargetPressure_Pa = 0;
 
-            // The filter is built once with the default sample rate; later sample-rate changes do
-            // not rebuild it.
+            // The filter is built for the default sample rate; UpdateDeviceSettingsAsync rebuilds it
+            // when the rate changes.
             _sampleFilter = new SampleFilter(DeviceSettings.TargetSampleRate_Hz, 20000);
         }
 
         /// <summary>
         /// Retries router creation every second until it succeeds or DisconnectAsync clears
-        /// _isReconnecting. A second call made while one is already retrying throws.
+        /// _isReconnecting; then it throws OperationCanceledException. A second call made while one
+        /// is already retrying throws.
         /// </summary>
         public async Task ConnectAsync()
         {
@@ -189,6 +190,12 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
                         await Task.Delay(1000);
                         //try again
                     }
+                }
+
+                // DisconnectAsync ended the retries before a router was made.
+                if (_packetRouter == null)
+                {
+                    throw new OperationCanceledException("Disconnected while connecting");
                 }
 
                 //Get firmware version upon connect
@@ -240,6 +247,12 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
             }
 
 
+            // The filter's cutoff is set against the rate it is built for, so it follows the
+            // settings' rate.
+            if (deviceSettings.TargetSampleRate_Hz != DeviceSettings.TargetSampleRate_Hz)
+            {
+                _sampleFilter = new SampleFilter(deviceSettings.TargetSampleRate_Hz, 20000);
+            }
 
             DeviceSettings = deviceSettings;
             DeviceSettingsChanged?.Invoke(this, deviceSettings);

@@ -67,10 +67,16 @@ public class PacketRouter : IPacketRouter
     {
         switch (args.EventType)
         {
+            // Bytes were lost or garbled, so the framing can no longer be trusted. This runs on the
+            // port's event thread, where a throw would end the process, so the link is reported
+            // lost instead, as a failed read reports it.
             case SerialError.RXOver:
-                throw new OverflowException("Serial port input buffer overflowed");
             case SerialError.RXParity:
-                throw new InvalidDataException("Parity check failed on serial port");
+                lock (_timeoutLock)
+                {
+                    PortDisconnected?.Invoke(this, EventArgs.Empty);
+                }
+                break;
             default:
                 break;
         }
@@ -144,10 +150,13 @@ public class PacketRouter : IPacketRouter
                 _incomingSampleChannel.EnqueuePacket(samplePacket);
             }
         }
-        catch (SerialPortClosedException)
+        catch (Exception exception) when (exception is SerialPortClosedException or IOException
+                                              or TimeoutException or InvalidOperationException
+                                              or InvalidDataException or ArgumentException)
         {
-            // Taking the same lock as the sample and timeout handlers means a disconnect is never
-            // raised in the middle of their callbacks.
+            // A closed or unplugged port, a failed read or data that does not parse ends the reads
+            // for good, so each is reported as a disconnect. Taking the same lock as the sample and
+            // timeout handlers means a disconnect is never raised in the middle of their callbacks.
             lock (_timeoutLock)
             {
                 PortDisconnected?.Invoke(this, EventArgs.Empty);

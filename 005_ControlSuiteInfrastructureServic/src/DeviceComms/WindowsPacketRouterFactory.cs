@@ -14,11 +14,12 @@ public class WindowsPacketRouterFactory : IPacketRouterFactory
 
     private string _findBrirorexPortName()
     {
-        var deviceSearcher = new ManagementObjectSearcher(
+        using var deviceSearcher = new ManagementObjectSearcher(
             "SELECT * FROM Win32_SerialPort " +
             $"WHERE PNPDeviceID LIKE '%{_vendorId}%'"
         );
-        var devices = deviceSearcher.Get().Cast<ManagementObject>();
+        using var deviceCollection = deviceSearcher.Get();
+        var devices = deviceCollection.Cast<ManagementObject>();
         var brirorexDevice = devices.FirstOrDefault();
         if (brirorexDevice is not null)
             return brirorexDevice["DeviceID"].ToString()!;

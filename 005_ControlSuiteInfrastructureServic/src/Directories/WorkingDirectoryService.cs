@@ -122,9 +122,20 @@ namespace ControlSuiteInfrastructure.Services.Directories
 
                 // The recovered directory is never stored in _currentRecordingWorkingDirectory, so
                 // it is disposed here rather than by DeleteCurrentRecordingWorkingDirectory.
-                _saveRecordingToOutputDirectory(recordingWorkingDirectory, outputDirectory);
+                try
+                {
+                    _saveRecordingToOutputDirectory(recordingWorkingDirectory, outputDirectory);
+                }
+                catch
+                {
+                    // Disposing the directory would delete the recording that was not saved, so only
+                    // its files are closed; the folder stays for the next start to recover.
+                    vcaxFile.Dispose();
+                    recordingDetailsFile.Dispose();
+                    archiveFile.Dispose();
+                    throw;
+                }
 
-                // If saving throws, this Dispose is skipped and the opened files stay open.
                 recordingWorkingDirectory.Dispose();
 
                 return true;
