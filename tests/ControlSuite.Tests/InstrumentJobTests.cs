@@ -289,6 +289,23 @@ public class InstrumentJobTests(ProgramFixture program) : IClassFixture<ProgramF
     }, CancellationToken.None);
 
     [Fact]
+    public Task FwhmPlot_KeepsItsInitialRange_WhileRendersBringNoBlockades() => TestProgram.Session.Dispatch(async () =>
+    {
+        // At 0 mV the stand-in's trace has no blockades, so every render finds no new points.
+        var fwhm = MainWindow.BlockadeFwhmHistogramViewModel;
+        int renders = 0;
+        fwhm.RenderRequested += (_, _) => Interlocked.Increment(ref renders);
+        Window window = Show(new BlockadeFwhmPlot { DataContext = fwhm });
+        var plot = window.GetVisualDescendants().OfType<AvaPlot>().Single();
+
+        await UntilAsync(() => renders > 2);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal((0.0, 0.1), (plot.Plot.Axes.GetLimits().Left, plot.Plot.Axes.GetLimits().Right));
+        window.Close();
+        return true;
+    }, CancellationToken.None);
+
+    [Fact]
     public async Task OutputDirectory_BrowseSetsItForTheNextRecording_CancelLeavesIt()
     {
         var box = UserSettings.OutputDirectoryBoxViewModel;

@@ -153,9 +153,12 @@ public partial class BlockadeFwhmPlot : UserControl
         _dataQueue.Clear();
         _histogram?.Clear();
         
-        _maxFwhmMs = 0;
+        // _addPoints moves the upper limit with the data; a reset goes back to the initial range,
+        // which a render with no new points keeps.
+        _maxFwhmMs = _fwhmInitialMaxLimit;
+        _binSizeMs = _maxFwhmMs / _binCount;
         _plot.Plot.Axes.SetLimits(_fwhmMinLimit, _fwhmInitialMaxLimit, _countMinLimit, _countMaxLimit);
-        // The bars keep their old positions but take zero counts from the cleared histogram.
+        // The bars go back over the initial range and take zero counts from the cleared histogram.
         _updateBars();
     }
     
