@@ -33,7 +33,8 @@ public static class NumericUpDownLiveValueBehaviour
                 // unit toggle) refresh as the user types, regardless of the framework's lazy binding semantics.
                 innerTextBox.GetObservable(TextBox.TextProperty).Subscribe(text =>
                 {
-                    if (numericUpDown.DataContext is not IRecordingDetailsNumericUpDownViewModel viewModel)
+                    // Set back to false, the property stops the forwarding.
+                    if (!GetForwardWhileTyping(numericUpDown) || numericUpDown.DataContext is not IRecordingDetailsNumericUpDownViewModel viewModel)
                         return;
 
                     // Parsing uses the invariant culture, so "1.5" gives 1.5 while "1,5", empty

@@ -84,17 +84,18 @@ public partial class BlockadeCountPlot : UserControl
         // get no fraction.
         string msStr = ts.Milliseconds > 0 ? $".{ts.Milliseconds:D3}".TrimEnd('0') : "";
         
-        // Ticks of 3600 s or more read h:mm:ss, e.g. 3725.5 gives "1:02:05.5"; from 60 s they read
-        // m:ss, e.g. 125 gives "2:05".
-        if (value_seconds >= 3600)
+        // The unit follows the axis's upper limit, so all ticks share it: from 3600 s they read
+        // h:mm:ss, e.g. 3725.5 gives "1:02:05.5"; from 60 s they read m:ss, e.g. 125 gives "2:05"
+        // and 20 gives "0:20".
+        double axisMax_seconds = _plot.Plot.Axes.Bottom.Max;
+        if (axisMax_seconds >= 3600)
         {
-            // The axis label is set from inside the formatter, so it follows whichever tick was
-            // formatted last.
+            // The axis label is set from inside the formatter, to the unit that every tick shares.
             _plot.Plot.XLabel("Time [h]");
 
             return $"{(int)ts.TotalHours}:{ts.Minutes:D2}:{ts.Seconds:D2}{msStr}";
         }
-        if (value_seconds >= 60)
+        if (axisMax_seconds >= 60)
         {
             _plot.Plot.XLabel("Time [m]");
 

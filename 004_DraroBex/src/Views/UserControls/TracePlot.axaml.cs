@@ -38,8 +38,9 @@ namespace DraroBex.Views.UserControls
     private ITracePlotViewModel _tracePlotViewModel;
 
     /// <summary>
-    /// Formats bottom-axis ticks and also switches the X label to match the chosen unit. For
-    /// example, 3725.5 s gives "1:02:05.5" and the label "Time [h]".
+    /// Formats bottom-axis ticks and also switches the X label to match the chosen unit, which
+    /// follows the axis's upper limit so that all ticks share it. For example, 3725.5 s gives
+    /// "1:02:05.5" and the label "Time [h]".
     /// </summary>
     private string _customFormatter(double value_seconds)
     {
@@ -49,12 +50,13 @@ namespace DraroBex.Views.UserControls
       // becomes ".5", 50 ms ".05" and 0 ms prints nothing.
       string milliseconds = time.Milliseconds > 0 ? $".{time.Milliseconds:D3}".TrimEnd('0') : "";
     
-      if (value_seconds >= 3600)
+      double axisMax_seconds = _plot.Plot.Axes.Bottom.Max;
+      if (axisMax_seconds >= 3600)
       {
         _plot.Plot.XLabel("Time [h]");
         return $"{(int)time.TotalHours}:{time.Minutes:D2}:{time.Seconds:D2}{milliseconds}";
       }
-      else if (value_seconds >= 60)
+      else if (axisMax_seconds >= 60)
       {
         _plot.Plot.XLabel("Time [m]");
         return $"{(int)time.TotalMinutes}:{time.Seconds:D2}{milliseconds}";
@@ -156,6 +158,23 @@ namespace DraroBex.Views.UserControls
 
         _updateTimer.Start();
       }
+    }
+
+    /// <summary>
+    /// The refresh timer runs only while the control is in a visual tree: a removed control stops
+    /// posting refreshes, and one attached again with its trace view model starts them again.
+    /// </summary>
+    protected override void OnAttachedToVisualTree(Avalonia.VisualTreeAttachmentEventArgs e)
+    {
+      base.OnAttachedToVisualTree(e);
+      if (_tracePlotViewModel is not null)
+        _updateTimer.Start();
+    }
+
+    protected override void OnDetachedFromVisualTree(Avalonia.VisualTreeAttachmentEventArgs e)
+    {
+      base.OnDetachedFromVisualTree(e);
+      _updateTimer.Stop();
     }
 
     private SignalXY CreateSignal(float[] timeBuffer, float[] dataBuffer)
