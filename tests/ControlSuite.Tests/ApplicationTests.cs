@@ -5,6 +5,9 @@ using ControlSuiteApplication.UseCases;
 using ControlSuiteApplication.UseCases.Connect_Device;
 using ControlSuiteApplication.UseCases.Lid_Handling_Actions;
 using ControlSuiteApplication.ViewModels;
+using ControlSuiteApplication.ViewModels.DeviceControls;
+using ControlSuiteApplication.ViewModels.DialogWindows;
+using ControlSuiteApplication.ViewModels.UserControls;
 using ControlSuiteDomain.Entities;
 using ControlSuiteDomain.Entities.Device;
 using ControlSuiteDomain.Entities.Recordings;
@@ -13,6 +16,7 @@ using ControlSuiteDomain.Enums;
 using ControlSuiteDomain.Services.Users;
 using ControlSuiteDomain.ValueObjects;
 using ControlSuiteInfrastructure.Services;
+using DraroBex.DialogWindowPrompts;
 using DraroBex.ServiceHelpers;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -173,6 +177,51 @@ public class ApplicationTests
         Check("Cancelling...", pauseEnabled: false, isPauseAction: false, fieldsEnabled: false);
         details.CurrentRecordingState = RecordingState.NotInRecording;
         Check("Start Recording", pauseEnabled: false, isPauseAction: true, fieldsEnabled: true);
+    }
+
+    [Fact]
+    public void DeviceSettingLocksFollowTheConnectionTheRecordingAndAFirmwareUpdate()
+    {
+        var (services, device, _) = Build(); // the fake instrument reads as connected
+        var staged = services.GetRequiredService<StagedDeviceSettings>();
+        staged.Pressure.Value = 0;
+        staged.Voltage.Value = 0;
+        var details = services.GetRequiredService<IRecordingDetails>();
+        var buttons = services.GetRequiredService<IButtonViewModelFactory>();
+        var directory = services.GetRequiredService<IRecordingDetailsDirectoryBoxViewModel>();
+        var firmware = buttons.CreateUpdateFirmwareButtonViewModel();
+        var panel = services.GetRequiredService<IUserControlViewModelFactory>().CreateEditUserSettingsViewModel(firmware, directory);
+        var zero = ((IStagedTextBoxWithButtonDeviceControlViewModel)services.GetRequiredService<IDeviceControlViewModelFactory>()
+            .CreateStagedPressureControlViewModel()).TextButtonViewModel;
+        // Made with the instrument ready and no recording, they start enabled.
+        Assert.True(zero.IsEnabled);
+        Assert.True(panel.SampleRateSelectionIsEnabled);
+
+        details.CurrentRecordingState = RecordingState.StartingRecording;
+        details.CurrentRecordingState = RecordingState.RecordingInProgress;
+        var dialog = services.GetRequiredService<IDialogWindowViewModelFactory>()
+            .CreateEditAdvancedUserSettingsDialogWindowViewModel(Fake.Of<IDialogWindowPrompt>(), buttons, directory);
+        void Check(bool enabled) =>
+            Assert.Equal([enabled, enabled, enabled], [firmware.IsEnabled, panel.SampleRateSelectionIsEnabled, dialog.SampleRateSelectionIsEnabled]);
+        Check(false);
+        device.Raise("ConnectionStatusChanged", ConnectionStatusType.Connected); // a reconnect mid-recording
+        Check(false);
+        details.CurrentRecordingState = RecordingState.NotInRecording;
+        Check(true);
+
+        // A firmware update reconnects the instrument before it ends.
+        device.Raise("FirmwareUpdateProgressChanged", true);
+        device.Raise("ConnectionStatusChanged", ConnectionStatusType.Connected);
+        Check(false);
+        device.Raise("FirmwareUpdateProgressChanged", false);
+        Check(true);
+
+        // One that ends with the instrument gone leaves them locked.
+        device.Values["ConnectionState"] = ConnectionStatusType.Disconnected;
+        device.Raise("ConnectionStatusChanged", ConnectionStatusType.Disconnected);
+        device.Raise("FirmwareUpdateProgressChanged", true);
+        device.Raise("FirmwareUpdateProgressChanged", false);
+        Check(false);
     }
 
     [Theory]

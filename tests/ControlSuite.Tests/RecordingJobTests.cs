@@ -183,6 +183,12 @@ public class RecordingJobTests : IClassFixture<ProgramFixture>, IDisposable
         WaitFor(() => settings.GetUserSettingsAsync().Result.SelectedElectrolyteType == "NaCl 150mM");
         Assert.Equal("NaCl 150mM", Details.SelectedElectrolyteType);
 
+        // The selected type renamed stays selected.
+        combo.ElectrolyteTypes[1].NewElectrolyteTypeName = "NaCl 100mM";
+        await combo.ElectrolyteTypes[1].SaveName();
+        Assert.Equal(["NaCl 100mM", "NaCl 100mM"], [combo.SelectedElectrolyteType.Name, Details.SelectedElectrolyteType]);
+        Assert.Equal("NaCl 100mM", settings.GetUserSettingsAsync().Result.SelectedElectrolyteType);
+
         Click(combo.ElectrolyteTypes[1].DeleteItemCommand.ClickAction!);
         WaitFor(() => Saved().Length == 1);
         Assert.Equal([first], Shown());

@@ -21,7 +21,7 @@ public class DeleteElectrolyteItemButtonViewModel : IBrirorexImageButtonViewMode
         _userSettingsRepository = userSettingsRepository;
         _electrolyteType = electrolyteType;
 
-        ClickAction = ReactiveCommand.Create(_onDeleteElectrolyteItem);
+        ClickAction = ReactiveCommand.CreateFromTask(_onDeleteElectrolyteItem);
     }
 
     public ICommand? ClickAction { get; private set; }

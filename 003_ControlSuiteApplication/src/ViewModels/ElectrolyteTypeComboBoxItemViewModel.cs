@@ -108,6 +108,11 @@ namespace ControlSuiteApplication.ViewModels
                 // The entry is replaced in place so the list order is kept.
                 int index = settings.ElectrolyteTypes.IndexOf(Name);
                 settings.ElectrolyteTypes[index] = NewElectrolyteTypeName;
+                // A renamed selection stays selected: the saved selection and this item take the
+                // new name, which the rebuilt list looks for.
+                if (settings.SelectedElectrolyteType == Name)
+                    settings.SelectedElectrolyteType = NewElectrolyteTypeName;
+                Name = NewElectrolyteTypeName;
                 await this._userSettingsRepository.UpdateUserSettingsAsync(settings);
             }
         }

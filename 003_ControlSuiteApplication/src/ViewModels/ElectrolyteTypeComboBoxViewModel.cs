@@ -184,11 +184,13 @@ namespace ControlSuiteApplication.ViewModels
                     SelectedElectrolyteType = comboBoxItemViewModel;
                 }
             }
-            // If the selected type has been removed then set the default as the selected type
-            if (SelectedElectrolyteType == null)
+            // If the selected type has been removed then set the default (or, without it, the
+            // first type) as the selected type
+            if (SelectedElectrolyteType == null && ElectrolyteTypes.Count > 0)
             {
-                ElectrolyteTypes[0].IsSelected = true;
-                SelectedElectrolyteType = ElectrolyteTypes[0];
+                var fallback = ElectrolyteTypes.FirstOrDefault(item => item.IsDefault) ?? ElectrolyteTypes[0];
+                fallback.IsSelected = true;
+                SelectedElectrolyteType = fallback;
             }
         }
 

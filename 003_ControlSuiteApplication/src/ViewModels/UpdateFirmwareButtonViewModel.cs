@@ -14,34 +14,35 @@ namespace ControlSuiteApplication.ViewModels
     public class UpdateFirmwareButtonViewModel : IBrirorexTextButtonViewModel
     {
         private bool _isEnabled;
+		private bool _isUpdateInProgress;
 		private readonly IRecordingDetails _recordingDetails;
 		private readonly IDevice _device;
 
 		/// <summary>
-		/// True means an update is in progress. When it ends, the button is enabled again even if
-		/// the device is not connected.
+		/// True means an update is in progress. When it ends, the button is enabled again only if
+		/// the device is connected and the recording state allows an update.
 		/// </summary>
 		private void _firmwareUpdateProgressChangedHandler(object? sender, bool currentStatus)
 		{
+			_isUpdateInProgress = currentStatus;
 			if (currentStatus == true)
 			{
 				IsEnabled = false;
 			}
 			else
 			{
-				IsEnabled = true;
+				IsEnabled = _deviceSettingsUpdatable();
 			}
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEnabled)));
 		}
 
         private void _connectionStatusChangedHandler(object? sender, ControlSuiteDomain.ValueObjects.ConnectionStatusType newState)
         {
-            // A connection change checks only the connection. So Connected enables the button even
-            // if a recording is running.
+            // Connected enables the button only when no recording or firmware update blocks it.
             switch (newState)
             {
                 case ControlSuiteDomain.ValueObjects.ConnectionStatusType.Connected:
-                    IsEnabled = true;
+                    IsEnabled = _deviceSettingsUpdatable();
                     break;
                 case ControlSuiteDomain.ValueObjects.ConnectionStatusType.Disconnected:
                     IsEnabled = false;
@@ -74,16 +75,17 @@ namespace ControlSuiteApplication.ViewModels
             _device = device;
             _device.FirmwareUpdateProgressChanged += _firmwareUpdateProgressChangedHandler;
             _device.ConnectionStatusChanged += _connectionStatusChangedHandler;
-            IsEnabled = _device.ConnectionState == ControlSuiteDomain.ValueObjects.ConnectionStatusType.Connected;
+            IsEnabled = _deviceSettingsUpdatable();
         }
 
         /// <summary>
         /// RecordingPaused, NotInRecording and other states allow an update, as long as the device
-        /// is connected.
+        /// is connected and no update is already running.
         /// </summary>
         private bool _deviceSettingsUpdatable()
         {
 			return
+				!_isUpdateInProgress &&
 				_device.ConnectionState == ControlSuiteDomain.ValueObjects.ConnectionStatusType.Connected &&
 				_recordingDetails.CurrentRecordingState != ControlSuiteDomain.Enums.RecordingState.Saving &&
 				_recordingDetails.CurrentRecordingState != ControlSuiteDomain.Enums.RecordingState.StartingRecording &&

@@ -44,19 +44,19 @@ public class ZeroPressureTextButtonViewModel : IBrirorexTextButtonViewModel
     }
 
     /// <summary>
-    /// The isEnabled argument is ignored. The button starts disabled and stays so until one of the
-    /// three events fires, even if the device is already ready.
+    /// The isEnabled argument is ignored. The button starts as the device and recording state
+    /// allow, and follows them on each of the three events.
     /// </summary>
     public ZeroPressureTextButtonViewModel(IRecordingDetails recordingDetails, IDevice device, string buttonText, ICommand clickAction, bool isEnabled)
     {
         ButtonText = buttonText;
         ClickAction = clickAction;
-        IsEnabled = false;
         _device = device;
         _device.ConnectionStatusChanged += _connectionStatusChangedEventHandler;
         _device.ApsStatusChanged += _apsStatusChangedEventHandler;
         _recordingDetails = recordingDetails;
         _recordingDetails.RecordingStateChanged += _recordingStateChangedEventHandler;
+        _setIsEnabled();
     }
 
     public string ButtonText { get; set; }

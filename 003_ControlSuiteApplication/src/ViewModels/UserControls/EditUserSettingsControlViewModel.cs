@@ -96,9 +96,9 @@ public class EditUserSettingsControlViewModel : IEditUserSettingsControlViewMode
         // event; it triggers no device update because the value is equal.
         SelectedSampleRate = stagedDeviceSettings.ToDeviceSettings().TargetSampleRate_Hz.UintToSampleRate(); 
         FirmwareVersionMessage = "Version " + _device.FirmwareVersion;
-        // The backing field is set directly, so no change event is raised. Selection stays
-        // disabled until a validity, connection or recording event re-evaluates it.
-        _sampleRateSelectionIsEnabled = false;
+        // The backing field is set directly, so no change event is raised. Validity, connection,
+        // recording and firmware update events re-evaluate it.
+        _sampleRateSelectionIsEnabled = _deviceSettingsUpdatable();
         
         // Not awaited. The repository write runs in the background after construction returns, and
         // any exception from it goes unobserved.
@@ -136,13 +136,16 @@ public class EditUserSettingsControlViewModel : IEditUserSettingsControlViewMode
 
     /// <summary>
     /// Settings may only be changed while the staged values are valid and the device is connected.
-    /// Changes are also blocked while a recording is starting or saving.
+    /// Changes are also blocked during a firmware update and while a recording is starting,
+    /// running or saving.
     /// </summary>
     private bool _deviceSettingsUpdatable()
     {
-        return _stagedDeviceSettings.IsValid && 
+        return !IsUpdateInProgress &&
+               _stagedDeviceSettings.IsValid && 
                _device.ConnectionState == ConnectionStatusType.Connected &&
                _recordingDetails.CurrentRecordingState != RecordingState.StartingRecording &&
+               _recordingDetails.CurrentRecordingState != RecordingState.RecordingInProgress &&
                _recordingDetails.CurrentRecordingState != RecordingState.Saving;
     }
 
@@ -153,8 +156,8 @@ public class EditUserSettingsControlViewModel : IEditUserSettingsControlViewMode
 
     private void _firmwareUpdateProgressChangedHandler(object sender, bool currentStatus)
     {
-        // An update in progress forces selection off. When the update ends, selection is not
-        // re-enabled here; it waits for the next connection or recording event.
+        // An update in progress forces selection off. When the update ends, selection is worked
+        // out again.
         if (currentStatus)
         {
             IsUpdateInProgress = true;
@@ -164,6 +167,7 @@ public class EditUserSettingsControlViewModel : IEditUserSettingsControlViewMode
         else
         {
             IsUpdateInProgress = false;
+            SampleRateSelectionIsEnabled = _deviceSettingsUpdatable();
         }
         
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsUpdateInProgress)));

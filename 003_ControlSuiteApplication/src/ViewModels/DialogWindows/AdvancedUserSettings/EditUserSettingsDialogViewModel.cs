@@ -94,7 +94,7 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows.AdvancedUserSettings
             SelectedSampleRate = device.DeviceSettings.TargetSampleRate_Hz.UintToSampleRate();
             FirmwareVersionMessage = $"Version {_device.FirmwareVersion}";
             // Assigned to the field directly, so no change notice is raised while constructing.
-            _sampleRateSelectionIsEnabled = true;
+            _sampleRateSelectionIsEnabled = _deviceSettingsUpdatable();
         }
 
         private async Task _updateSettings()
@@ -109,10 +109,11 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows.AdvancedUserSettings
 
         
         /// <summary>
-        /// Changes are allowed only for valid staged settings, a connected device, and no recording
-        /// starting, running or stopping.
+        /// Changes are allowed only for valid staged settings, a connected device, no firmware update
+        /// and no recording starting, running or stopping.
         /// </summary>
         private bool _deviceSettingsUpdatable() =>
+            !IsUpdateInProgress &&
             _stagedDeviceSettings.IsValid &&
             _device.ConnectionState == ConnectionStatusType.Connected &&
             _recordingDetails.CurrentRecordingState != RecordingState.Saving &&
@@ -128,8 +129,8 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows.AdvancedUserSettings
         {
             if (currentStatus)
             {
-                // Neither message nor lock is cleared when the update ends; only
-                // IsUpdateInProgress drops back.
+                // When the update ends only the message is kept; IsUpdateInProgress drops back
+                // and the selection is worked out again.
                 IsUpdateInProgress = true;
                 FirmwareInformationMessage = $"Updating Firmware. Do not disconnect device...";
                 // hard locks out the sample rate selection listbox during firmware updates
@@ -138,6 +139,7 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows.AdvancedUserSettings
             else
             {
                 IsUpdateInProgress = false;
+                SampleRateSelectionIsEnabled = _deviceSettingsUpdatable();
             }
 
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsUpdateInProgress)));
