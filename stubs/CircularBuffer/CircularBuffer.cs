@@ -16,6 +16,8 @@ public class CircularBuffer<T> : IEnumerable<T>
         _items = new T[capacity];
     }
 
+    public bool IsFull => _count == _items.Length;
+
     public void PushBack(T item)
     {
         if (_count < _items.Length)

@@ -16,11 +16,15 @@ using ControlSuiteDomain.Enums;
 using ControlSuiteDomain.Services.Users;
 using ControlSuiteDomain.ValueObjects;
 using ControlSuiteInfrastructure.Services;
+using ControlSuiteInfrastructure.Services.Directories;
 using DraroBex.DialogWindowPrompts;
 using DraroBex.ServiceHelpers;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using RpsCommon.Files;
+using RpsCommon.Idfs.Vcax;
+using RpsCommonDomain.TraceAnalysis.DataStructures;
 
 namespace ControlSuite.Tests;
 
@@ -225,11 +229,13 @@ public class ApplicationTests
     }
 
     [Theory]
-    [InlineData(RecordingState.RecordingInProgress, RecordingState.RecordingInProgress)]
-    [InlineData(RecordingState.RecordingPaused, RecordingState.RecordingPaused)]
-    public void DisconnectDuringARecordingPausesItAndReconnectResumesOnlyARunningOne(RecordingState before, RecordingState after)
+    [InlineData(RecordingState.RecordingInProgress, false, RecordingState.RecordingInProgress)]
+    [InlineData(RecordingState.RecordingPaused, false, RecordingState.RecordingPaused)]
+    [InlineData(RecordingState.RecordingInProgress, true, RecordingState.RecordingLidOpen)]
+    public void DisconnectDuringARecordingPausesItAndReconnectResumesOnlyARunningOneWithTheLidClosed(RecordingState before, bool lidOpen, RecordingState after)
     {
         var (services, device, writer) = Build();
+        device.Values["LidOpen"] = lidOpen; // opened while the instrument was away
         var details = services.GetRequiredService<IRecordingDetails>();
         _ = services.GetRequiredService<IConnectionService>();
         services.GetRequiredService<ITraceAnalysisTaskService>().Start(Rate_Hz);
@@ -242,7 +248,64 @@ public class ApplicationTests
         WaitFor(() => { lock (seen) return seen.Count == 2; });
         Assert.Equal([RecordingState.RecordingDisconnect, after], seen);
         Assert.Contains("ConnectAsync", device.Calls);
-        Assert.Equal(before == RecordingState.RecordingInProgress, writer.Calls.Contains("Resume"));
+        Assert.Equal(after == RecordingState.RecordingInProgress, writer.Calls.Contains("Resume"));
         Assert.False((bool)device.Values["ResumeRecordingOnReconnect"]!);
+    }
+
+    [Fact]
+    public void AFailedDisconnectHandling_LeavesLaterConnectsPossible()
+    {
+        var (services, device, writer) = Build();
+        var connection = services.GetRequiredService<IConnectionService>();
+        services.GetRequiredService<IRecordingDetails>().CurrentRecordingState = RecordingState.RecordingInProgress;
+        writer.Values["PauseAsync"] = Task.FromException(new IOException("No space left on device"));
+
+        device.Raise("ConnectionStatusChanged", ConnectionStatusType.Disconnected);
+
+        WaitFor(() => { connection.ConnectDeviceAsync().Wait(); lock (device.Calls) return device.Calls.Contains("ConnectAsync"); });
+    }
+
+    private sealed class FullDiskFile : IVcaxFile
+    {
+        public string GetPath() => "recording.vcax";
+        public void WriteSamples(float[] samples, int count) => throw new IOException("No space left on device");
+        public void Dispose() { }
+    }
+
+    [Fact]
+    public async Task SampleWriter_RefusesAStartWhilePaused_AndAWriteErrorFailsTheStop()
+    {
+        var device = Fake.Of<IDevice>();
+        var directory = Fake.Of<IRecordingWorkingDirectory>(d => d.Values["BorrowVcaxFile"] = new FullDiskFile());
+        var writer = new WriteSamplesService(NullLogger<WriteSamplesService>.Instance, device,
+            Fake.Of<IWorkingDirectoryService>(s => s.Values["CurrentRecordingWorkingDirectory"] = directory));
+        writer.Start();
+        await writer.PauseAsync();
+
+        // The paused recording keeps its file; a second start would take another.
+        Assert.Throws<InvalidOperationException>(writer.Start);
+
+        writer.Resume();
+        Fake.Get(device).Raise("SamplesReceived", new float[] { 1f });
+        await Assert.ThrowsAsync<AggregateException>(writer.StopAsync);
+    }
+
+    [Fact]
+    public void TraceTracking_AfterAReset_DoesNotSettleWhileTheBaselineMoves()
+    {
+        var state = new TraceAnalysisState();
+        var tracker = new TraceTrackingManager(state, Fake.Of<IDevice>(d => d.Values["ConnectionState"] = ConnectionStatusType.Connected));
+        int rescales = 0;
+        tracker.RescaleRequired += (_, _) => Interlocked.Increment(ref rescales);
+
+        tracker.ResetTracking();
+        for (int i = 0; i < 20; i++)
+        {
+            state.UpdateTraceState(new TraceState { BaselineSignal_nA = i });
+            Thread.Sleep(25);
+        }
+
+        Assert.False(tracker.IsSettled);
+        Assert.Equal(0, rescales);
     }
 }

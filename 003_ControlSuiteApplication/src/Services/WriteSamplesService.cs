@@ -62,9 +62,11 @@ namespace ControlSuiteApplication.Services
             }
             catch (Exception e)
             {
-                // Exceptions are logged and not rethrown, so the task ends normally and a later
-                // Wait() does not throw.
+                // Samples stop being queued, and the exception is rethrown so that the next
+                // Wait() in pause or stop throws it instead of reporting the recording as written.
                 _logger.LogError(e, "Error occured in sample writing task.");
+                _device.SamplesReceived -= _samplesReceivedEventHandler;
+                throw;
             }
         }
 
@@ -87,9 +89,10 @@ namespace ControlSuiteApplication.Services
         {
             lock (_taskLock)
             {
-                if (_state == State.Writing)
+                // A paused writer still holds the file it borrowed, so only a stopped one starts.
+                if (_state != State.Stopped)
                 {
-                    throw new InvalidOperationException("Write Samples task already executing");
+                    throw new InvalidOperationException("Write Samples task already started");
                 }
                 // A new token source is needed on every start, because stop and pause dispose the
                 // previous one.
@@ -116,10 +119,11 @@ namespace ControlSuiteApplication.Services
                 switch (_state)
                 {
                     case State.Writing:
-                        // Cancel first, then unsubscribe. The writer drains whatever is left in
-                        // the queue before Wait() returns.
-                        _cancellationToken.Cancel();
+                        // Unsubscribe first, then cancel, so no sample is queued after the writer
+                        // saw the queue empty. The writer drains whatever is left in the queue
+                        // before Wait() returns.
                         _device.SamplesReceived -= _samplesReceivedEventHandler;
+                        _cancellationToken.Cancel();
                         // Blocks until the queue is empty, so every received sample is in the file
                         // before it is returned.
                         _writeSamplesTask.Wait();
@@ -150,8 +154,8 @@ namespace ControlSuiteApplication.Services
                     case State.Paused:
                         throw new InvalidOperationException("WriteSamplesService is not running");
                     case State.Writing:
-                        _cancellationToken.Cancel();
                         _device.SamplesReceived -= _samplesReceivedEventHandler;
+                        _cancellationToken.Cancel();
                         _writeSamplesTask.Wait();
                         _cancellationToken.Dispose();
                         _writeSamplesTask = null;

@@ -110,8 +110,8 @@ public class TraceTrackingManager : ITraceTrackingManager
             {
                 _baselineHistory.PushBack(CurrentBaseline);
 
-                // Once the the spread of the baseline history is within the normal range change state.
-                if (CalculateSpread(_baselineHistory) < _dynamicNormalSpread * 2)
+                // Once the history is full and its spread is within the normal range change state.
+                if (_baselineHistory.IsFull && CalculateSpread(_baselineHistory) < _dynamicNormalSpread * 2)
                 {
                     _traceTrackingState = TraceTrackingState.Settled;
                     RescaleRequired?.Invoke(this, CurrentBaseline);
@@ -138,6 +138,8 @@ public class TraceTrackingManager : ITraceTrackingManager
                 {
                     _traceTrackingState = TraceTrackingState.InDeviatedState;
                     _lastDeviation = DateTime.Now;
+                    // Each episode judges its settling on its own values only.
+                    _baselineHistory = new CircularBuffer<double>(BASELINE_HISTORY_SIZE);
                 }
 
             }

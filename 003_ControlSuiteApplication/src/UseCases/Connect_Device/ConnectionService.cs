@@ -99,20 +99,28 @@ public class ConnectionService : IConnectionService
 					return;
 				}
 
-				switch (connectionStatus)
+				try
 				{
-					case ConnectionStatusType.TimedOut:
-						await _deviceTimedOutHandlerAsync();
-						break;
-					case ConnectionStatusType.Disconnected:
-						await _deviceDisconnectedHandlerAsync();
-						break;
+					switch (connectionStatus)
+					{
+						case ConnectionStatusType.TimedOut:
+							await _deviceTimedOutHandlerAsync();
+							break;
+						case ConnectionStatusType.Disconnected:
+							await _deviceDisconnectedHandlerAsync();
+							break;
+					}
 				}
-
-				// Reached on every path because _connectDeviceAsync catches its own exceptions;
-				// anything that throws here outside that catch would leave the lock held and block
-				// all later connects.
-				_releaseLock();
+				catch (Exception e)
+				{
+					// Nothing awaits this task, so a failed disconnect handling is logged here.
+					_logger.LogError(e, "Error occurred when handling the connection status change");
+				}
+				finally
+				{
+					// Released on every path, so a failed handling does not block all later connects.
+					_releaseLock();
+				}
 			}
 		);
 	}
@@ -147,10 +155,15 @@ public class ConnectionService : IConnectionService
 			return;
 		}
 
-		await _connectDeviceAsync();
-		// Only reached because _connectDeviceAsync swallows its exceptions; see the note in the
-		// status handler.
-		_releaseLock();
+		try
+		{
+			await _connectDeviceAsync();
+		}
+		finally
+		{
+			// Released on every path, as in the status handler.
+			_releaseLock();
+		}
 	}
 
 	// Call this if you already have the lock and want to connect

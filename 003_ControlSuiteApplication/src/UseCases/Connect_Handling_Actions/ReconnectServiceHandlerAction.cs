@@ -36,8 +36,8 @@ namespace ControlSuiteApplication.UseCases.Connect_Handling_Actions
 
         /// <summary>
         /// Applies only when the state is RecordingDisconnect: it resumes only if the disconnect
-        /// happened during active recording, and otherwise goes to the lid-open or paused state
-        /// based on the current lid status.
+        /// happened during active recording and the lid is closed, and otherwise goes to the
+        /// lid-open or paused state based on the current lid status.
         /// </summary>
         public async Task ReconnectAsync()
         {
@@ -47,9 +47,9 @@ namespace ControlSuiteApplication.UseCases.Connect_Handling_Actions
                 if (_recordingDetails.CurrentRecordingState == RecordingState.RecordingDisconnect)
                 {
                     
-                    // This check comes before the lid check, so the lid status is not looked at on
-                    // this path.
-                    if (_device.ResumeRecordingOnReconnect)
+                    // A lid opened while disconnected keeps the recording paused, as an opening
+                    // during the recording does.
+                    if (_device.ResumeRecordingOnReconnect && !_device.LidOpen)
                     {
                         _logger.LogInformation("Reconnect detected during active recording. Resuming recording...");
 
