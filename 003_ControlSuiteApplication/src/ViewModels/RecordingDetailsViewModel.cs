@@ -33,8 +33,6 @@ public class RecordingDetailsViewModel : IRecordingDetailsViewModel
         _device = device;
         _recordingDetails = recordingDetails;
 
-        _recordingDetails.RecordingStateChanged += _onRecordingStateChanged;
-
         InvestigationNameViewModel = _textBoxViewModelFactory.CreateInvestigationNameViewModel();
         NanoporeIdViewModel = _textBoxViewModelFactory.CreateNanoporeIDViewModel();
         SampleIdViewModel = _textBoxViewModelFactory.CreateSampleIDViewModel();
@@ -45,6 +43,9 @@ public class RecordingDetailsViewModel : IRecordingDetailsViewModel
         ElectrolyteTypeViewModel = _comboBoxViewModelFactory.CreateElectrolyteTypeViewModel();
         ParticleSizeViewModel = _textBoxViewModelFactory.CreateParticleSizeViewModel();
         ConcentrationViewModel = _textBoxViewModelFactory.CreateConcentrationViewModel();
+        // Subscribed after the fields, so on a state change each field has shown its own error before
+        // the failure count rises and the first invalid field is looked for.
+        _recordingDetails.RecordingStateChanged += _onRecordingStateChanged;
 
         // Subscriptions are made once; a field property replaced later would not be watched.
         foreach (var fieldViewModel in _fieldViewModels())
