@@ -15,6 +15,7 @@ using ControlSuiteDomain.Enums;
 using ControlSuiteDomain.Events;
 using ControlSuiteDomain.Services.Events;
 using ControlSuiteDomain.Services.Users;
+using ControlSuiteDomain.ValueObjects;
 using ControlSuiteInfrastructure.DataStructures;
 using ControlSuiteInfrastructure.Services.DeviceComms;
 using ControlSuiteInfrastructure.Services.Directories;
@@ -497,6 +498,44 @@ public class InstrumentReconnectTests
         public Task<byte[]> SendCommandAsync(CommandPacket packet) => throw new TimeoutException($"Sent {packet.Command} and got no response");
         public IPacketRouter CreatePacketRouter() => this;
         public void Dispose() => Disposed = true;
+    }
+
+    /// <summary>Reports its port lost while a disconnect is taking its handlers off it.</summary>
+    private sealed class LostWhileDisconnectingRouter : IPacketRouter, IPacketRouterFactory
+    {
+        private EventHandler? _portDisconnected;
+        private bool _lost;
+        public int Disposals;
+        public event EventHandler<SamplePacket>? SamplePacketReceived
+        {
+            add { }
+            remove
+            {
+                if (_lost) return;
+                _lost = true;
+                // On a thread of its own, as the router's read loop raises it.
+                var readLoop = new Thread(() => _portDisconnected!(this, EventArgs.Empty));
+                readLoop.Start();
+                readLoop.Join(500);
+            }
+        }
+        public event EventHandler? SamplePacketTimeoutElapsed { add { } remove { } }
+        public event EventHandler? PortDisconnected { add => _portDisconnected = value; remove { } }
+        public Task<byte[]> SendCommandAsync(CommandPacket packet) => Task.FromResult(new byte[] { 3, 0 });
+        public IPacketRouter CreatePacketRouter() => this;
+        public void Dispose() => Interlocked.Increment(ref Disposals);
+    }
+
+    [Fact]
+    public async Task APortLostDuringADisconnect_IsClosedOnce_AndTheDisconnectEnds()
+    {
+        var router = new LostWhileDisconnectingRouter();
+        var device = new Device(router, new CommandPacketFactory(), null!, NullLogger<Device>.Instance);
+        await device.ConnectAsync();
+
+        await device.DisconnectAsync();
+
+        Assert.Equal((1, ConnectionStatusType.Disconnected), (router.Disposals, device.ConnectionState));
     }
 
     [Fact]

@@ -109,13 +109,23 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
         /// </summary>
         private void _portDisconnectedEventHandler(object sender, EventArgs args)
         {
-            _packetRouter.SamplePacketReceived -= _samplePacketReceivedEventHandler;
-            _packetRouter.SamplePacketTimeoutElapsed -= _samplePacketTimeoutElapsedEventHandler;
-            _packetRouter.PortDisconnected -= _portDisconnectedEventHandler;
-            ConnectionState = ConnectionStatusType.Disconnected;
+            // DisconnectAsync may be closing the same router at this moment; whichever comes second
+            // finds it gone and leaves it.
+            lock (_packetRouterLock)
+            {
+                if (_packetRouter != sender)
+                {
+                    return;
+                }
 
-            _packetRouter.Dispose();
-            _packetRouter = null;
+                _packetRouter.SamplePacketReceived -= _samplePacketReceivedEventHandler;
+                _packetRouter.SamplePacketTimeoutElapsed -= _samplePacketTimeoutElapsedEventHandler;
+                _packetRouter.PortDisconnected -= _portDisconnectedEventHandler;
+                ConnectionState = ConnectionStatusType.Disconnected;
+
+                _packetRouter.Dispose();
+                _packetRouter = null;
+            }
         }
 
         ConnectionStatusType _connectionStatus;
@@ -135,6 +145,7 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
 
 
         private object _reconnectLock = new object();
+        private readonly object _packetRouterLock = new object();
         private bool _isReconnecting = false;
         private bool _resumeRecordingOnReconnect;
 
@@ -351,13 +362,16 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
                     return;
                 }
 
-                if (_packetRouter != null)
+                lock (_packetRouterLock)
                 {
-                    _packetRouter.SamplePacketReceived -= _samplePacketReceivedEventHandler;
-                    _packetRouter.SamplePacketTimeoutElapsed -= _samplePacketTimeoutElapsedEventHandler;
-                    _packetRouter.PortDisconnected -= _portDisconnectedEventHandler;
-                    _packetRouter.Dispose();
-                    _packetRouter = null;
+                    if (_packetRouter != null)
+                    {
+                        _packetRouter.SamplePacketReceived -= _samplePacketReceivedEventHandler;
+                        _packetRouter.SamplePacketTimeoutElapsed -= _samplePacketTimeoutElapsedEventHandler;
+                        _packetRouter.PortDisconnected -= _portDisconnectedEventHandler;
+                        _packetRouter.Dispose();
+                        _packetRouter = null;
+                    }
                 }
                 
                 ConnectionState = ConnectionStatusType.Disconnected;
