@@ -1,5 +1,5 @@
 // Stand-in for the SolFS storage library's enums and search record (the commercial SolFS product is
-// not available here). Only the members that 002_IdfsArchiveManager uses.
+// not available here). Only the members that IdfsArchiveManager uses.
 namespace SolFS
 {
     public enum StorageOpenMode { omCreateNew, omOpenExisting }
