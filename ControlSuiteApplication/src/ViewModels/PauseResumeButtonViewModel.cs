@@ -17,7 +17,7 @@ namespace ControlSuiteApplication.ViewModels
         private bool _isPauseAction;
         private bool _isEnabled;
         private IRecordingDetails _recordingDetails;
-        private PauseResumeButtonState buttonState;
+        private PauseResumeButtonState _buttonState;
         private IDeviceStatusService _deviceStatusService;
 
         public PauseResumeButtonViewModel(IRecordingDetails recordingDetails, IStateFactory stateFactory, IDeviceStatusService deviceStatusService)
@@ -74,12 +74,12 @@ namespace ControlSuiteApplication.ViewModels
         {
             // The old state is disposed before the new one takes over, so it cannot keep acting on
             // this view model.
-            buttonState?.Dispose();
-            buttonState = newState;
+            _buttonState?.Dispose();
+            _buttonState = newState;
 
             _setIsEnabled();
-            ClickAction = buttonState.ClickAction;
-            IsPauseAction = buttonState.IsPauseAction;
+            ClickAction = _buttonState.ClickAction;
+            IsPauseAction = _buttonState.IsPauseAction;
             
             
         }
@@ -93,7 +93,7 @@ namespace ControlSuiteApplication.ViewModels
         private void _setIsEnabled()
         {
             if (_deviceStatusService.PressureReached && _deviceStatusService.VoltageReached)
-                IsEnabled = buttonState.IsEnabled;
+                IsEnabled = _buttonState.IsEnabled;
             else
                 IsEnabled = false;
         }
