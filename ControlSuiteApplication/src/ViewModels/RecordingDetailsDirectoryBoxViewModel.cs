@@ -18,11 +18,11 @@ public class RecordingDetailsDirectoryBoxViewModel : IRecordingDetailsDirectoryB
     private IRecordingDetailsValidityChecker _recordingDetailsValidityChecker;
 
     public RecordingDetailsDirectoryBoxViewModel(
-        IWindowManager fileSytemDialog,
+        IWindowManager windowManager,
         IRecordingDetails recordingDetails,
         IRecordingDetailsValidityChecker recordingDetailsValidityChecker)
     {
-        _windowManager = fileSytemDialog;
+        _windowManager = windowManager;
         _recordingDetails = recordingDetails;
         _recordingDetailsValidityChecker = recordingDetailsValidityChecker;
 
