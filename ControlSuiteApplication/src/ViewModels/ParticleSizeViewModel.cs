@@ -93,10 +93,10 @@ public class ParticleSizeViewModel : IRecordingDetailsNumericUpDownViewModel
 
     private void SliderButtonChangeHandler(
         object? sender,
-        bool IsSampleSelected)
+        bool isSampleSelected)
     {
 
-        if (IsSampleSelected)
+        if (isSampleSelected)
         {
             // Stores zero so the field validates; the getter still shows it empty.
             NumericValue = 0m;
