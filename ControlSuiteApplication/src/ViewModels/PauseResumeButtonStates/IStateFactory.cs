@@ -6,9 +6,9 @@ namespace ControlSuiteApplication.ViewModels.PauseResumeButtonStates
     /// </summary>
     public interface IStateFactory
     {
-        PauseResumeButtonState CreateActivePause(PauseResumeButtonViewModel Context);
-        PauseResumeButtonState CreateActiveResume(PauseResumeButtonViewModel Context);
-        PauseResumeButtonState CreateDisabledPause(PauseResumeButtonViewModel Context);
-        PauseResumeButtonState CreateDisabledResume(PauseResumeButtonViewModel Context);
+        PauseResumeButtonState CreateActivePause(PauseResumeButtonViewModel context);
+        PauseResumeButtonState CreateActiveResume(PauseResumeButtonViewModel context);
+        PauseResumeButtonState CreateDisabledPause(PauseResumeButtonViewModel context);
+        PauseResumeButtonState CreateDisabledResume(PauseResumeButtonViewModel context);
     }
 }

@@ -222,10 +222,10 @@ namespace ControlSuiteApplication.ViewModels.PauseResumeButtonStates
             this._resumeRecordingAction = resumeRecordingAction;
         }
 
-        public PauseResumeButtonState CreateActivePause(PauseResumeButtonViewModel Context) => new ActivePause(Context, _recordingDetails, _pauseRecordingAction, this);
-        public PauseResumeButtonState CreateActiveResume(PauseResumeButtonViewModel Context) => new ActiveResume(Context, _recordingDetails, _resumeRecordingAction, this);
-        public PauseResumeButtonState CreateDisabledPause(PauseResumeButtonViewModel Context) => new DisabledPause(Context, _recordingDetails, this);
-        public PauseResumeButtonState CreateDisabledResume(PauseResumeButtonViewModel Context) => new DisabledResume(Context, _recordingDetails, this);
+        public PauseResumeButtonState CreateActivePause(PauseResumeButtonViewModel context) => new ActivePause(context, _recordingDetails, _pauseRecordingAction, this);
+        public PauseResumeButtonState CreateActiveResume(PauseResumeButtonViewModel context) => new ActiveResume(context, _recordingDetails, _resumeRecordingAction, this);
+        public PauseResumeButtonState CreateDisabledPause(PauseResumeButtonViewModel context) => new DisabledPause(context, _recordingDetails, this);
+        public PauseResumeButtonState CreateDisabledResume(PauseResumeButtonViewModel context) => new DisabledResume(context, _recordingDetails, this);
     }
 
 }
