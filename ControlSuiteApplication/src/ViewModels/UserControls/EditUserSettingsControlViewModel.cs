@@ -46,9 +46,9 @@ public class EditUserSettingsControlViewModel : IEditUserSettingsControlViewMode
             // the current rate, or the initial assignment in the constructor, does not send
             // settings. The update task is started but not awaited, so this setter returns before
             // the device is updated and any failure is not observed here.
-            if (_stagedDeviceSampleRate.Value != ControlSuiteDomain.Enums.ExtensionMethods.ToInt(value))
+            if (_stagedDeviceSampleRate.Value != value.ToInt())
             {
-                _stagedDeviceSampleRate.Value = ControlSuiteDomain.Enums.ExtensionMethods.ToInt(value);
+                _stagedDeviceSampleRate.Value = value.ToInt();
                 _updateSettings();
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedSampleRate)));
