@@ -28,14 +28,14 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows
         }
         
         public IEditUserSettingsDialogViewModel CreateEditAdvancedUserSettingsDialogWindowViewModel(
-            IDialogWindowPrompt dialogWindowPromptPrompt,
+            IDialogWindowPrompt dialogWindowPrompt,
             IButtonViewModelFactory buttonViewModelFactory,
             IRecordingDetailsDirectoryBoxViewModel outputDirectoryBoxViewModel)
         {
             // Each call makes a new dialog view model that subscribes to events of the shared
             // device, recording details and staged settings.
             return new ControlSuiteApplication.ViewModels.DialogWindows.AdvancedUserSettings.EditUserSettingsDialogViewModel(_stagedDeviceSettings, buttonViewModelFactory,
-                outputDirectoryBoxViewModel, dialogWindowPromptPrompt, _updateDeviceSettingsActionFactory, _recordingDetails, _device);
+                outputDirectoryBoxViewModel, dialogWindowPrompt, _updateDeviceSettingsActionFactory, _recordingDetails, _device);
         }
     }
 }

@@ -8,6 +8,6 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows
     /// </summary>
     public interface IDialogWindowViewModelFactory
     {
-        IEditUserSettingsDialogViewModel CreateEditAdvancedUserSettingsDialogWindowViewModel(IDialogWindowPrompt dialogWindowPromptPrompt, IButtonViewModelFactory buttonViewModelFactory, IRecordingDetailsDirectoryBoxViewModel outputDirectoryBoxViewModel);
+        IEditUserSettingsDialogViewModel CreateEditAdvancedUserSettingsDialogWindowViewModel(IDialogWindowPrompt dialogWindowPrompt, IButtonViewModelFactory buttonViewModelFactory, IRecordingDetailsDirectoryBoxViewModel outputDirectoryBoxViewModel);
     }
 }
