@@ -34,7 +34,7 @@ namespace ControlSuiteApplication.ViewModels.DialogWindows
         {
             // Each call makes a new dialog view model that subscribes to events of the shared
             // device, recording details and staged settings.
-            return new ControlSuiteApplication.ViewModels.DialogWindows.AdvancedUserSettings.EditUserSettingsDialogViewModel(_stagedDeviceSettings, buttonViewModelFactory,
+            return new EditUserSettingsDialogViewModel(_stagedDeviceSettings, buttonViewModelFactory,
                 outputDirectoryBoxViewModel, dialogWindowPrompt, _updateDeviceSettingsActionFactory, _recordingDetails, _device);
         }
     }
