@@ -26,13 +26,12 @@ public class SamplePacket
     public float[] PacketData { get; }
 
 
-    public SamplePacket(byte formatVersion, ushort sequenceNumber, ushort sampleRate_Hz, ushort currentRange_nA, short pressure_Pa, ushort apsModeCode,
+    public SamplePacket(byte formatVersion, ushort sequenceNumber, ushort sampleRate_kHz, ushort currentRange_nA, short pressure_Pa, ushort apsModeCode,
         bool lidOpen, ushort packetDataLength, float[] packetData)
     {
         FormatVersion = formatVersion;
         SequenceNumber = sequenceNumber;
-        // The parameter named _Hz is stored in the _kHz property unchanged, with no scaling.
-        SampleRate_kHz = sampleRate_Hz;
+        SampleRate_kHz = sampleRate_kHz;
         CurrentRange_nA = currentRange_nA;
         Pressure_Pa = pressure_Pa;
         ApsModeCode = apsModeCode;
