@@ -236,7 +236,7 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
 
             CommandPacket updateVoltageCommand = _commandPacketFactory.CreateSetClampVoltageCommand((short)deviceSettings.TargetVoltage_mV);
             CommandPacket updatePressureCommand = _commandPacketFactory.CreatePressureSetpointCommand((short)deviceSettings.TargetPressure_Pa);
-            CommandPacket updateSingalCurrentRangeCommand = _commandPacketFactory.CreateSignalCurrentRangeCommand(deviceSettings.TargetCurrentRangeHigh ? (short)200 : (short)20);
+            CommandPacket updateSignalCurrentRangeCommand = _commandPacketFactory.CreateSignalCurrentRangeCommand(deviceSettings.TargetCurrentRangeHigh ? (short)200 : (short)20);
             // Converts Hz to kHz with integer division; 250000 becomes 250. A rate that is not a
             // listed multiple throws in the factory.
             CommandPacket updateSampleFrequencyCommand = _commandPacketFactory.CreateSignalSampleRateCommand((short)(deviceSettings.TargetSampleRate_Hz / 1000));
@@ -245,7 +245,7 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
             // applied, and DeviceSettings keeps its old value.
             await _packetRouter.SendCommandAsync(updateVoltageCommand);
             await _packetRouter.SendCommandAsync(updatePressureCommand);
-            await _packetRouter.SendCommandAsync(updateSingalCurrentRangeCommand);
+            await _packetRouter.SendCommandAsync(updateSignalCurrentRangeCommand);
             await _packetRouter.SendCommandAsync(updateSampleFrequencyCommand);
 
             // The voltage is read back to report what the device actually set, not the requested
@@ -399,8 +399,8 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
             CommandPacket commandPacket = _commandPacketFactory.CreateGetClampVoltageCommand();
 
             //convert into standard convention
-            var receuved = BitConverter.ToInt16(await _packetRouter.SendCommandAsync(commandPacket));
-            short value = (short)(-receuved);
+            var received = BitConverter.ToInt16(await _packetRouter.SendCommandAsync(commandPacket));
+            short value = (short)(-received);
             return value;
         }
 
