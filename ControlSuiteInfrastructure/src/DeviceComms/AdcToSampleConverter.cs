@@ -59,8 +59,7 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
                         // The constants are negative and the result is negated again, so a
                         // positive ADC count gives a positive sample. For example, 1000 counts on
                         // range 20 gives about 0.0025.
-                        float invertedSample = -1f * sample;
-                        samples[counter++] = invertedSample;
+                        samples[counter++] = -1f * sample;
                     }
                 }
             }

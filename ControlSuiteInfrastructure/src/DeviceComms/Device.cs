@@ -99,8 +99,7 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
 
             // Both replies are read as little-endian UInt16; for example, replies of 3 and 12 give
             // "3.12".
-            string versionString = $"{BitConverter.ToUInt16(versionMajor)}.{BitConverter.ToUInt16(versionMinor)}";
-            FirmwareVersion = versionString;
+            FirmwareVersion = $"{BitConverter.ToUInt16(versionMajor)}.{BitConverter.ToUInt16(versionMinor)}";
         }
 
         /// <summary>
@@ -400,8 +399,7 @@ namespace ControlSuiteInfrastructure.Services.DeviceComms
 
             //convert into standard convention
             var received = BitConverter.ToInt16(await _packetRouter.SendCommandAsync(commandPacket));
-            short value = (short)(-received);
-            return value;
+            return (short)(-received);
         }
 
         public bool ResumeRecordingOnReconnect

@@ -20,7 +20,6 @@ public class PacketSerializer : IPacketSerializer
         // DeserializeCommandPacket.
         binaryWriter.Write(packet.Value);
 
-        byte[] packetBytes = memoryStream.ToArray();
-        return packetBytes;
+        return memoryStream.ToArray();
     }
 }
