@@ -1,3 +1,4 @@
+using ControlSuiteDomain.Entities;
 using ControlSuiteDomain.Entities.Recordings;
 using ControlSuiteDomain.Entities.Users;
 using ControlSuiteDomain.Services.Users;
@@ -176,7 +177,7 @@ namespace ControlSuiteInfrastructure.Services.Directories
         /// in user settings, so TryRecoverPreviousRecording can find it after a restart. Throws if
         /// a directory is already current or user settings are absent.
         /// </summary>
-        public void CreateNewRecordingWorkingDirectory(ControlSuiteDomain.Entities.Recordings.IRecordingDetails recordingDetails, ControlSuiteDomain.Entities.DeviceSettings deviceSettings)
+        public void CreateNewRecordingWorkingDirectory(IRecordingDetails recordingDetails, DeviceSettings deviceSettings)
         {
             lock (_recordingWorkingDirectoryLock)
             {
