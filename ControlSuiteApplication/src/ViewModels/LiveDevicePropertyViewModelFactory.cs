@@ -24,16 +24,16 @@ namespace ControlSuiteApplication.ViewModels
     public class LiveBlockadeCountViewModel : ILiveDevicePropertyViewModel, INotifyPropertyChanged
     {
         private TraceAnalysisState _traceAnalysisState;
-        const string _zeroRateText = "0";
+        const string _zeroCountText = "0";
         public string Heading { get; } = "Count";
-        public string Value { get; set; } = _zeroRateText;
+        public string Value { get; set; } = _zeroCountText;
         public string Unit { get; } = "";
 
         public LiveBlockadeCountViewModel(TraceAnalysisState traceAnalysisState)
         {
             _traceAnalysisState = traceAnalysisState;
 
-            _traceAnalysisState.BlockadeAdded += (sender, count) =>
+            _traceAnalysisState.BlockadeAdded += (sender, blockade) =>
             {
                 Value = _traceAnalysisState.Blockades.Count.ToString();
                 PropertyChanged?.Invoke(this, new(nameof(Value)));
@@ -42,7 +42,7 @@ namespace ControlSuiteApplication.ViewModels
             _traceAnalysisState.BlockadesCleared += (sender, args) =>
             {
                 // Clearing resets the text directly instead of reading the emptied collection.
-                Value = _zeroRateText;
+                Value = _zeroCountText;
                 PropertyChanged?.Invoke(this, new(nameof(Value)));
             };
         }
