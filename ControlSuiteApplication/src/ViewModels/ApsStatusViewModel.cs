@@ -27,7 +27,7 @@ public class ApsStatusViewModel : IDeviceStatusViewModel
         _device.ConnectionStatusChanged += _connectionStatusChangedHandler;
     }
 
-    private void _samplesReceivedHandler(object sender, float[] floats)
+    private void _samplesReceivedHandler(object sender, float[] samples)
     {
         // A sample may still arrive after the connection has dropped. A device that is not
         // connected is shown as inactive whatever its last reported pressure-system status was.

@@ -32,7 +32,7 @@ public class LidStatusViewModel : IDeviceStatusViewModel
     /// The lid is re-read on every sample as well as on lid events, so the display corrects itself
     /// even if a lid event is missed. This raises every change notification once per sample batch.
     /// </summary>
-    private void _samplesReceivedHandler(object sender, float[] floats)
+    private void _samplesReceivedHandler(object sender, float[] samples)
     {
         _updateStatus();
     }
