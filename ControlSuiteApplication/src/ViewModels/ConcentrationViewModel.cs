@@ -87,9 +87,9 @@ public class ConcentrationViewModel : IRecordingDetailsNumericUpDownViewModel
 
     private void SliderButtonChangeHandler(
         object? sender, 
-        bool IsSampleSelected)
+        bool isSampleSelected)
     {
-        if (IsSampleSelected)
+        if (isSampleSelected)
         {
             // Stores zero so the field validates; the getter still shows it empty.
             NumericValue = 0m;
