@@ -7,7 +7,7 @@ namespace ControlSuiteApplication.ViewModels
 {
     public class LiveRMSViewModel : ILiveDevicePropertyViewModel, INotifyPropertyChanged
     {
-        private int _count;
+        private int _traceStateUpdateCount;
         private TraceAnalysisState _traceAnalysisState;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -26,8 +26,8 @@ namespace ControlSuiteApplication.ViewModels
             _traceAnalysisState.TraceStateUpdated += (sender, args) =>
             {
                 // Notify of change only every 100th time
-                _count++;
-                if (_count % 100 == 0)
+                _traceStateUpdateCount++;
+                if (_traceStateUpdateCount % 100 == 0)
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Value"));
             };
         }
