@@ -118,7 +118,7 @@ public partial class BlockadeCountPlot : UserControl
             // The scatter is bound to the two lists themselves, so every Add or Clear on them
             // shows up at the next refresh without re-adding the plottable.
             _signal = _plot.Plot.Add.Scatter(_timeArray, _countArray);
-            _signal.MarkerSize = 5;
+            _signal.MarkerSize = PlotStyles.ScatterMarkerSize;
             _signal.MarkerColor = PlotStyles.DataFillColor;
             _signal.LineWidth = 0;
             
@@ -200,7 +200,7 @@ public partial class BlockadeCountPlot : UserControl
                     // no new data add nothing.
                     _trendLine = _plot.Plot.Add.Line(new Coordinates(0, 0), new Coordinates(lastPlottedTimeInstance.Value, lastPlottedCountInstance.Value));
                     _trendLine.Color = PlotStyles.GuideLineColor;
-                    _trendLine.LineWidth = 2;
+                    _trendLine.LineWidth = PlotStyles.GuideLineWidth;
                     _trendLine.LinePattern = LinePattern.Dotted;
 
                 }
@@ -237,7 +237,7 @@ public partial class BlockadeCountPlot : UserControl
                 // again on the same emptied lists.
                 _plot.Plot.Clear();
                 _signal= _plot.Plot.Add.Scatter(_timeArray, _countArray);
-                _signal.MarkerSize = 5;
+                _signal.MarkerSize = PlotStyles.ScatterMarkerSize;
                 _signal.MarkerColor = PlotStyles.DataFillColor;
                 _signal.LineWidth = 0;
                 

@@ -122,7 +122,7 @@ public partial class BlockadeFwhmPlot : UserControl
             _barPlot.Bars[i].Value = counts[i];
             _barPlot.Bars[i].FillColor = PlotStyles.DataFillColor;
             _barPlot.Bars[i].LineColor = PlotStyles.BarSeparatorColor;
-            _barPlot.Bars[i].LineWidth = 1;
+            _barPlot.Bars[i].LineWidth = PlotStyles.BarSeparatorWidth;
             _barPlot.Bars[i].Size = _binSizeMs;
         }
     }
@@ -180,7 +180,7 @@ public partial class BlockadeFwhmPlot : UserControl
         _validFwhmThreshold = threshold;
         _thresholdLine = _plot.Plot.Add.VerticalLine(threshold);
         _thresholdLine.Color = PlotStyles.GuideLineColor;
-        _thresholdLine.LineWidth = 2;
+        _thresholdLine.LineWidth = PlotStyles.GuideLineWidth;
         _thresholdLine.LinePattern = ScottPlot.LinePattern.Dashed;
     }
     

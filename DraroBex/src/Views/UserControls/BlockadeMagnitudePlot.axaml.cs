@@ -140,7 +140,7 @@ public partial class BlockadeMagnitudePlot : UserControl
             _barPlot.Bars[i].Value = counts[i];
             _barPlot.Bars[i].FillColor = PlotStyles.DataFillColor;
             _barPlot.Bars[i].LineColor = PlotStyles.BarSeparatorColor;
-            _barPlot.Bars[i].LineWidth = 1;
+            _barPlot.Bars[i].LineWidth = PlotStyles.BarSeparatorWidth;
             _barPlot.Bars[i].Size = _binSize;
         }
     }

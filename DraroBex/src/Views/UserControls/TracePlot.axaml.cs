@@ -183,7 +183,7 @@ namespace DraroBex.Views.UserControls
       var signal = _plot.Plot.Add.SignalXY(timeBuffer, dataBuffer);
       signal.Data.XOffset = _tracePlotViewModel.PlotBuffer.TimeOffset;
       signal.Color = PlotStyles.SignalColor;
-      signal.LineWidth = 1.5f;
+      signal.LineWidth = PlotStyles.SignalLineWidth;
       _clampSignalToWrittenSamples(signal);
       return signal;
     }
