@@ -41,7 +41,7 @@ public partial class BlockadeFwhmPlot : UserControl
         _data = new List<double>();
         _plot = _getPlot();
         _plotLock = _plot.Plot.Sync;
-        _addContexMenu(_plot);
+        _addContextMenu(_plot);
     }
     
     /// <summary>
@@ -175,7 +175,7 @@ public partial class BlockadeFwhmPlot : UserControl
             DispatcherPriority.Render );
     }
 
-    private void drawThresholdLine(double threshold)
+    private void _drawThresholdLine(double threshold)
     {
         _validFwhmThreshold = threshold;
         _thresholdLine = _plot.Plot.Add.VerticalLine(threshold);
@@ -197,7 +197,7 @@ public partial class BlockadeFwhmPlot : UserControl
                         if(_thresholdLine is not null)
                             _plot.Plot.Remove(_thresholdLine);
                         
-                        drawThresholdLine(threshold);
+                        _drawThresholdLine(threshold);
                         _plot.Refresh();
                     }
                 }, 
@@ -214,7 +214,7 @@ public partial class BlockadeFwhmPlot : UserControl
         return plot;
     }
     
-    private void _addContexMenu(AvaPlot plot)
+    private void _addContextMenu(AvaPlot plot)
     {
         _plot.Menu?.Clear();
         AvaPlotMenu avaPlotMenu = new AvaPlotMenu(_plot);
@@ -260,7 +260,7 @@ public partial class BlockadeFwhmPlot : UserControl
         _plot.Plot.YLabel(vm.PlotYLabel);
         _resetPlot();
 
-        drawThresholdLine(vm.FwhmThreshold);
+        _drawThresholdLine(vm.FwhmThreshold);
         // Handlers are attached only after the bars and threshold line exist, because the
         // callbacks rely on them.
         vm.FwhmPointAdded += _onDataAdded;

@@ -48,7 +48,7 @@ public partial class BlockadeMagnitudePlot : UserControl
 
         Loaded += (s, e) =>
         {
-            _addContexMenu();
+            _addContextMenu();
             _resetPlot();
         };
     }
@@ -173,7 +173,7 @@ public partial class BlockadeMagnitudePlot : UserControl
         }, DispatcherPriority.Render);
     }
 
-    private void _addContexMenu()
+    private void _addContextMenu()
     {
         MagnitudePlot.Menu?.Clear();
         var menu = new AvaPlotMenu(MagnitudePlot);
