@@ -30,8 +30,8 @@ public partial class BlockadeCountPlot : UserControl
     private readonly AvaPlot _plot;
     private LinePlot _trendLine;
     private Scatter _signal;
-    private double? lastPlottedTimeInstance = null;
-    private double? lastPlottedCountInstance = null ;
+    private double? _lastPlottedTime = null;
+    private double? _lastPlottedCount = null ;
 
     // ConcurrentQueue è thread-safe
     private ConcurrentQueue<Tuple<TimeSpan, int>> _dataQueue = new ConcurrentQueue<Tuple<TimeSpan, int>>();
@@ -186,19 +186,19 @@ public partial class BlockadeCountPlot : UserControl
                     _timeArray.Add(newData.Item1.TotalSeconds);
                     _countArray.Add(newData.Item2);
                     
-                    (lastPlottedTimeInstance, lastPlottedCountInstance) = (_timeArray[^1], _countArray[^1]);
+                    (_lastPlottedTime, _lastPlottedCount) = (_timeArray[^1], _countArray[^1]);
 
                 }
 
                 
-                if (lastPlottedCountInstance!=null && lastPlottedTimeInstance!=null 
-                    && _trendLine.End!=new Coordinates(lastPlottedTimeInstance.Value, lastPlottedCountInstance.Value))
+                if (_lastPlottedCount!=null && _lastPlottedTime!=null 
+                    && _trendLine.End!=new Coordinates(_lastPlottedTime.Value, _lastPlottedCount.Value))
                 {
                     _plot.Plot.Remove(_trendLine);
                     // The guide is rebuilt from the origin to the latest point instead of moved,
                     // and only when that point has changed since the last render, so renders with
                     // no new data add nothing.
-                    _trendLine = _plot.Plot.Add.Line(new Coordinates(0, 0), new Coordinates(lastPlottedTimeInstance.Value, lastPlottedCountInstance.Value));
+                    _trendLine = _plot.Plot.Add.Line(new Coordinates(0, 0), new Coordinates(_lastPlottedTime.Value, _lastPlottedCount.Value));
                     _trendLine.Color = PlotStyles.GuideLineColor;
                     _trendLine.LineWidth = PlotStyles.GuideLineWidth;
                     _trendLine.LinePattern = LinePattern.Dotted;
@@ -210,7 +210,7 @@ public partial class BlockadeCountPlot : UserControl
                 // Y upper limit is 10% above the latest count, e.g. count 200 gives 220; when no
                 // point has arrived yet the nullable sum is null, and when the latest count is 0
                 // the range collapses to 0..0.
-                _plot.Plot.Axes.SetLimits(0, time.TotalSeconds, 0 , lastPlottedCountInstance+0.1*lastPlottedCountInstance);
+                _plot.Plot.Axes.SetLimits(0, time.TotalSeconds, 0 , _lastPlottedCount+0.1*_lastPlottedCount);
 
                 _plot.Refresh();
             }
@@ -230,8 +230,8 @@ public partial class BlockadeCountPlot : UserControl
                 _timeArray.Clear();
                 _countArray.Clear();
                 
-                lastPlottedTimeInstance = null;
-                lastPlottedCountInstance = null;
+                _lastPlottedTime = null;
+                _lastPlottedCount = null;
                 
                 // Clear removes every plottable, including the guide line, so the scatter is added
                 // again on the same emptied lists.
