@@ -19,33 +19,33 @@ public static class TextBoxInComboBoxSuppressSelectionBehaviour
 
 	static TextBoxInComboBoxSuppressSelectionBehaviour()
 	{
-		SuppressSelectionProperty.Changed.AddClassHandler<Control>(_onClickTextBoxPropertyChanged);
+		SuppressSelectionProperty.Changed.AddClassHandler<Control>(_onSuppressSelectionChanged);
 	}
 
-	private static void _onClickTextBoxPropertyChanged(Control control, AvaloniaPropertyChangedEventArgs e)
+	private static void _onSuppressSelectionChanged(Control control, AvaloniaPropertyChangedEventArgs e)
 	{
-		if (e.NewValue is bool bool_value && bool_value)
+		if (e.NewValue is bool suppress && suppress)
 		{
 			// Setting true twice adds each handler twice; setting false removes them.
 			control.AddHandler(
 				InputElement.PointerPressedEvent,
-				_onPointerPressed,
+				_onPointerPressedOrReleased,
 				RoutingStrategies.Tunnel);
 
 			control.AddHandler(
 				InputElement.PointerReleasedEvent,
-				_onPointerPressed,
+				_onPointerPressedOrReleased,
 				RoutingStrategies.Tunnel);
 		}
 		else
 		{
 			control.RemoveHandler(
 				InputElement.PointerPressedEvent,
-				_onPointerPressed);
+				_onPointerPressedOrReleased);
 
 			control.RemoveHandler(
 				InputElement.PointerReleasedEvent,
-				_onPointerPressed);
+				_onPointerPressedOrReleased);
 		}
 	}
 
@@ -56,7 +56,7 @@ public static class TextBoxInComboBoxSuppressSelectionBehaviour
 	/// <summary>
 	/// Shared by both the press and the release handlers.
 	/// </summary>
-	private static void _onPointerPressed(object? sender, RoutedEventArgs e)
+	private static void _onPointerPressedOrReleased(object? sender, RoutedEventArgs e)
 	{
 		e.Handled = true;
 	}
