@@ -19,18 +19,18 @@ public static class TextBoxInComboBoxEnterCommitBehaviour
 		CommitCommandProperty.Changed.AddClassHandler<TextBox>((textBox, e) =>
 		{
 			// Remove existing handler first (in case the command property is being changed)
-			textBox.RemoveHandler(InputElement.KeyDownEvent, OnKeyDown);
+			textBox.RemoveHandler(InputElement.KeyDownEvent, _onKeyDown);
 
 			// Add new handler when command is set
 			if (e.NewValue is ICommand)
 			{
 				// Tunnel routing lets this handler see Enter before the ComboBox reacts to it.
-				textBox.AddHandler(InputElement.KeyDownEvent, OnKeyDown, RoutingStrategies.Tunnel);
+				textBox.AddHandler(InputElement.KeyDownEvent, _onKeyDown, RoutingStrategies.Tunnel);
 			}
 		});
 	}
 
-	private static void OnKeyDown(object? sender, KeyEventArgs e)
+	private static void _onKeyDown(object? sender, KeyEventArgs e)
 	{
 		if (sender is TextBox textBox && e.Key == Key.Enter)
 		{
@@ -46,6 +46,6 @@ public static class TextBoxInComboBoxEnterCommitBehaviour
 		}
 	}
 
-	public static void SetCommitCommand(AvaloniaObject o, ICommand? v) => o.SetValue(CommitCommandProperty, v);
-	public static ICommand? GetCommitCommand(AvaloniaObject o) => o.GetValue(CommitCommandProperty);
+	public static void SetCommitCommand(AvaloniaObject element, ICommand? value) => element.SetValue(CommitCommandProperty, value);
+	public static ICommand? GetCommitCommand(AvaloniaObject element) => element.GetValue(CommitCommandProperty);
 }

@@ -18,17 +18,17 @@ public static class TextBoxInComboBoxSpaceEditBehaviour
 	{
 		AllowSpacesProperty.Changed.AddClassHandler<TextBox>((textBox, e) =>
 		{
-			textBox.RemoveHandler(InputElement.KeyDownEvent, OnKeyDown);
+			textBox.RemoveHandler(InputElement.KeyDownEvent, _onKeyDown);
 
 			if (e.NewValue is true)
 			{
 				// Tunnel routing catches Space before the ComboBox handles it.
-				textBox.AddHandler(InputElement.KeyDownEvent, OnKeyDown, RoutingStrategies.Tunnel);
+				textBox.AddHandler(InputElement.KeyDownEvent, _onKeyDown, RoutingStrategies.Tunnel);
 			}
 		});
 	}
 
-	private static void OnKeyDown(object? sender, KeyEventArgs e)
+	private static void _onKeyDown(object? sender, KeyEventArgs e)
 	{
 		if (sender is TextBox textBox && e.Key == Key.Space)
         {
@@ -39,6 +39,6 @@ public static class TextBoxInComboBoxSpaceEditBehaviour
 		}
 	}
 
-	public static void SetAllowSpaces(AvaloniaObject o, bool v) => o.SetValue(AllowSpacesProperty, v);
-	public static bool GetAllowSpaces(AvaloniaObject o) => o.GetValue(AllowSpacesProperty);
+	public static void SetAllowSpaces(AvaloniaObject element, bool value) => element.SetValue(AllowSpacesProperty, value);
+	public static bool GetAllowSpaces(AvaloniaObject element) => element.GetValue(AllowSpacesProperty);
 }
