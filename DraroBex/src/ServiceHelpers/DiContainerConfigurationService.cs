@@ -21,8 +21,6 @@ public class DiContainerConfigurationService : IDiContainerConfigurationService
             .RegisterInfrastructureServices(fileHandleService);
 
         // The caller owns the returned provider and is responsible for disposing it.
-        var serviceProvider = builder.BuildServiceProvider();
-
-        return serviceProvider;
+        return builder.BuildServiceProvider();
     }
 }

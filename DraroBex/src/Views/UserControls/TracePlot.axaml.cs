@@ -112,11 +112,10 @@ namespace DraroBex.Views.UserControls
       // Only the right-click context menu response is kept, which disables mouse pan and zoom;
       // zooming goes through the zoom buttons instead.
       _plot.UserInputProcessor.UserActionResponses.RemoveAll(r => r is not ScottPlot.Interactivity.UserActionResponses.SingleClickContextMenu);
-      var ticks = new NumericAutomatic()
+      _plot.Plot.Axes.Bottom.TickGenerator = new NumericAutomatic()
       {
         LabelFormatter = _customFormatter
       };
-      _plot.Plot.Axes.Bottom.TickGenerator = ticks;
 
 
       this.DataContextChanged += OnDataContextChanged;
