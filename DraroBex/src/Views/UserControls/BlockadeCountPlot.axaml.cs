@@ -219,7 +219,7 @@ public partial class BlockadeCountPlot : UserControl
 
     private void OnPointsCleared(object? sender, EventArgs e)
     {
-        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+        Dispatcher.UIThread.Post(() =>
         {
             lock (_plotLock)
             {

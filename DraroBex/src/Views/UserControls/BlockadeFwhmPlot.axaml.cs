@@ -70,7 +70,7 @@ public partial class BlockadeFwhmPlot : UserControl
         // Rebuilt from every point kept so far, so the cost grows with the history until a reset;
         // values above the 99th percentile are dropped before binning.
         var percentile = Statistics.Percentile(_data, 99);
-        var filteredData = _data.Where(v => v <= percentile).ToList();;
+        var filteredData = _data.Where(v => v <= percentile).ToList();
         _maxFwhmMs = filteredData.Max() ;
         
         // Keeps the x range at least 1.25 times the threshold so the dashed line stays in view,
