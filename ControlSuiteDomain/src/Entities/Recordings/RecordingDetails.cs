@@ -53,7 +53,7 @@ public class RecordingDetails : IRecordingDetails
         _initialiseOutputDirectoryPath();
 
         CurrentSessionTimer = traceAnalysisSessionTimer;
-        CurrentSessionTimer.TickPeriodElapsed += _TraceAnalysisSessionTickPeriodElapsedEventHandler;
+        CurrentSessionTimer.TickPeriodElapsed += _onTraceAnalysisSessionTickPeriodElapsed;
 
         // Not awaited, so the electrolyte lists may still be empty when the constructor returns;
         // they fill in once the settings read completes.
@@ -167,7 +167,7 @@ public class RecordingDetails : IRecordingDetails
     /// <summary>
     /// Publishes a MaxRecordingDurationElapsedEvent once the session timer has run for 16 minutes or more.
     /// </summary>
-    private void _TraceAnalysisSessionTickPeriodElapsedEventHandler(object sender, EventArgs e)
+    private void _onTraceAnalysisSessionTickPeriodElapsed(object sender, EventArgs e)
     {
         // Checked on every tick, so once 16 minutes have passed the event is published again on
         // each later tick until the timer is stopped or reset.
