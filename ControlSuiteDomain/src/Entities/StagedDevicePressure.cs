@@ -55,8 +55,7 @@ namespace ControlSuiteDomain.Entities
 
         public bool IntToStringConverter(int intForm, out string output)
         {
-            var stringForm = intForm.ToString();
-            output = stringForm;
+            output = intForm.ToString();
             return true;
         }
     }
