@@ -9,12 +9,12 @@ namespace IdfsArchiveManager
 {
     public class Archive : IDisposable
     {
-        private readonly string _archiveDirectory;
+        private readonly string _archiveFilePath;
         private readonly SolFSStorage _solFsStorage;
 
-        private Archive(string archiveDirectory, SolFSStorage solFsStorage)
+        private Archive(string archiveFilePath, SolFSStorage solFsStorage)
         {
-            _archiveDirectory = archiveDirectory;
+            _archiveFilePath = archiveFilePath;
             _solFsStorage = solFsStorage;
         }
 
@@ -92,7 +92,7 @@ namespace IdfsArchiveManager
                 // The whole file goes into a single array indexed by int, so anything longer than
                 // int.MaxValue bytes is refused before the cast below.
                 if (solFSStream.Length > int.MaxValue)
-                    throw new Exception("Archive file: " + _archiveDirectory + " is too big");
+                    throw new Exception("Archive file: " + _archiveFilePath + " is too big");
                 var totalLength = (int)solFSStream.Length;
                 var currentLength = 0;
                 var buffer = new byte[solFSStream.Length];
