@@ -176,12 +176,12 @@ namespace IdfsArchiveManager
                 return 1;
             }
 
-            var createCommandWorkingDirectory = args[0];
+            var archiveFilePath = args[0];
             try
             {
                 // The archive is disposed only after both top-level folders exist, and the extract
                 // command reads recordings from "RawData".
-                using (var archive = Archive.CreateAndOpen(createCommandWorkingDirectory))
+                using (var archive = Archive.CreateAndOpen(archiveFilePath))
                 {
                     archive.CreateDirectory("Processed");
                     archive.CreateDirectory("RawData");
