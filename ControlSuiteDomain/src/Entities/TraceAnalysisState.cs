@@ -88,7 +88,7 @@ namespace ControlSuiteDomain.Entities
         private const double LONG_WINDOW_PERIOD_SECONDS = 60.0;
         private const double SECONDS_PER_MINUTE = 60.0;
         /// <summary>
-        /// Never used in the code shown.
+        /// Not used by this class.
         /// </summary>
         private const double FEASIBLE_BLOCKADE_RATE = 10000;
         private const double INVALID_BLOCKADE_RATE = 12500;
