@@ -18,7 +18,7 @@ namespace ControlSuiteApplication.UseCases
         /// <summary>
         /// Each action type gets its own logger so log lines show which action wrote them.
         /// </summary>
-        ILogger<ResumeRecordingAction> _startLogger;
+        ILogger<ResumeRecordingAction> _resumeLogger;
         ILogger<PauseRecordingAction> _pauseLogger;
 
         public PauseResumeButtonActionFactory(
@@ -26,14 +26,14 @@ namespace ControlSuiteApplication.UseCases
             IWriteSamplesService writeSamplesService,
             ITraceAnalysisTaskService traceAnalysisTaskService,
             IRecordingDetails recordingDetails,
-            ILogger<ResumeRecordingAction> startLogger,
+            ILogger<ResumeRecordingAction> resumeLogger,
             ILogger<PauseRecordingAction> pauseLogger)
         {
             _device = device;
             _writeSamplesService = writeSamplesService;
             _traceAnalysisTaskService = traceAnalysisTaskService;
             _recordingDetails = recordingDetails;
-            _startLogger = startLogger;
+            _resumeLogger = resumeLogger;
             _pauseLogger = pauseLogger;
         }
 
@@ -44,7 +44,7 @@ namespace ControlSuiteApplication.UseCases
 
         public IResumeRecordingAction CreateResumeRecordingAction()
         {
-            return new ResumeRecordingAction(_device, _writeSamplesService, _traceAnalysisTaskService, _recordingDetails, _startLogger);
+            return new ResumeRecordingAction(_device, _writeSamplesService, _traceAnalysisTaskService, _recordingDetails, _resumeLogger);
         }
 
     }
