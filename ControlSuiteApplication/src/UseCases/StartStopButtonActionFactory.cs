@@ -48,7 +48,7 @@ public class StartStopButtonActionFactory : IStartStopButtonActionFactory
 		IRecordingDetails recordingDetails,
 		DeviceSettings deviceSettings,
 		IWriteSamplesService writeSamplesService,
-		ITraceAnalysisTaskService traceAnalysisService,
+		ITraceAnalysisTaskService traceAnalysisTaskService,
 		TraceAnalysisState traceAnalysisState,
 		ILogger<StartRecordingAction> startRecordingLogger,
 		ILogger<StopRecordingAction> stopRecordingLogger,
@@ -68,7 +68,7 @@ public class StartStopButtonActionFactory : IStartStopButtonActionFactory
 		_recordingFileService = recordingFileService;
 		_recordingDetails = recordingDetails;
 		_writeSamplesService = writeSamplesService;
-		_traceAnalysisTaskService = traceAnalysisService;
+		_traceAnalysisTaskService = traceAnalysisTaskService;
 		_deviceSettings = deviceSettings;
 	}
 
