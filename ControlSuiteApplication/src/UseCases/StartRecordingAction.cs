@@ -64,13 +64,13 @@ namespace ControlSuiteApplication.UseCases
 
                     _logger.LogInformation("Restarted trace analysis.");
 
-                    var _vcaxHeaderBuilder = new Gen2VcaxV1HeaderBuilder();
-                    var _recordingDetailsBuilder = new Gen2RecoringDetailsXmlV1Builder(new Gen2RecordingDetailsFactory());
+                    var vcaxHeaderBuilder = new Gen2VcaxV1HeaderBuilder();
+                    var recordingDetailsBuilder = new Gen2RecoringDetailsXmlV1Builder(new Gen2RecordingDetailsFactory());
 
                     // Metadata and header must be filled in before the working directory is
                     // created, since creation takes these recording details.
-                    _recordingFileService.PopulateRecordingDetails(_device.DeviceSettings, _recordingDetails, _recordingDetailsBuilder);
-                    _recordingFileService.PopulateVcaxHeader(_device.FirmwareVersion, _device.DeviceSettings, _recordingDetails, _vcaxHeaderBuilder);
+                    _recordingFileService.PopulateRecordingDetails(_device.DeviceSettings, _recordingDetails, recordingDetailsBuilder);
+                    _recordingFileService.PopulateVcaxHeader(_device.FirmwareVersion, _device.DeviceSettings, _recordingDetails, vcaxHeaderBuilder);
 
                     _workingDirectoryService.CreateNewRecordingWorkingDirectory(_recordingDetails, _device.DeviceSettings);
 
