@@ -35,7 +35,7 @@ namespace ControlSuiteApplication.UseCases.Update_Firmware
                     return;
                 }
 
-                _logger.LogInformation($"User selected Hex File: {{HexFilePath}}", hexFilePath);
+                _logger.LogInformation("User selected Hex File: {HexFilePath}", hexFilePath);
 
                 // Call the method to update the firmware (does all the hex conversions, etc., through commands in the driver)
                 _logger.LogInformation("Updating firmware...");
