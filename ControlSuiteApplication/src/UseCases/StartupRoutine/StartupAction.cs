@@ -23,7 +23,7 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
         private IUserSettingsFactory _userSettingsFactory;
         private IUserSettingsRepository _userSettingsRepository;
         private IDiContainerConfigurationService _diContainerConfigurationService;
-        private IServiceCollection diContainerBuilder;
+        private IServiceCollection _diContainerBuilder;
         private IConfigurationRoot _loggingConfig;
         private IWindowManager _windowManager;
         private IRpsFileHandleService _fileHandleService;
@@ -35,7 +35,7 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
             _userSettingsFactory = userSettingsFactory;
             _userSettingsRepository = userSettingsRepository;
             _diContainerConfigurationService = diContainerConfigurationService;
-            diContainerBuilder = serviceCollection;
+            _diContainerBuilder = serviceCollection;
             _loggingConfig = loggingConfig;
             _fileHandleService = fileHandleService;
         }
@@ -80,8 +80,8 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
                 // Configure DI container; the window manager the app holds is the one the container
                 // gives out, so the splash and the main window it manages are seen by every caller.
                 _windowManager.SetSplashScreenMessage("Starting services...");
-                diContainerBuilder.AddSingleton(_windowManager);
-                ServiceProvider diContainer = _diContainerConfigurationService.ConfigureDiContainer(diContainerBuilder, _loggingConfig, _fileHandleService);
+                _diContainerBuilder.AddSingleton(_windowManager);
+                ServiceProvider diContainer = _diContainerConfigurationService.ConfigureDiContainer(_diContainerBuilder, _loggingConfig, _fileHandleService);
 
                 // Init initial device state
                 StagedDeviceSettings stagedValues = diContainer.GetRequiredService<StagedDeviceSettings>();
