@@ -104,7 +104,7 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
                 diContainer.GetRequiredService<ITraceAnalysisTaskService>().Start(userSettings.TargetSampleRate_Hz);
 
                 // Register domain event handlers with domain events occuring during recording
-                var _2 = diContainer.GetRequiredService<MaxRecordingDurationElapsedEventHandler>();
+                var maxRecordingDurationElapsedEventHandler = diContainer.GetRequiredService<MaxRecordingDurationElapsedEventHandler>();
 
                 nlogLogger.Log(LogLevel.Info, $"Startup routine complete.");
 
