@@ -44,7 +44,7 @@ namespace ControlSuiteApplication.UseCases.StartupRoutine
         /// Makes sure a readable user settings file exists, builds the DI container, sets up device
         /// state and starts services, then recovers a recording left over from the last session.
         /// </summary>
-        public async Task<ServiceProvider> RunStartupRoutineAsync(NLog.Logger nlogLogger)
+        public async Task<ServiceProvider> RunStartupRoutineAsync(Logger nlogLogger)
         {
             nlogLogger.Log(LogLevel.Info, $"Checking if user settings file exists at {_controlSuitePathService.GetUserSettingsPath()}...");
             _windowManager.SetSplashScreenMessage("Loading user settings...");
