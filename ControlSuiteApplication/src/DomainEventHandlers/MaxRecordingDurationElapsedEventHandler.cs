@@ -37,7 +37,6 @@ namespace ControlSuiteApplication.DomainEventHandlers
             _recordingDetails = recordingDetails;
             _writeSamplesService = writeSamplesService;
             _traceAnalysisTaskService = traceAnalysisTaskService;
-            _writeSamplesService = writeSamplesService;
             _logger = logger;
             _device = device;
             _workingDirectoryService = workingDirectoryService;
