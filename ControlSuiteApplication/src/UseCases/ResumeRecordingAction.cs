@@ -72,8 +72,6 @@ namespace ControlSuiteApplication.UseCases
                     _logger.LogError(ex, "Error occurred while resuming recording.");
                     throw;
                 }
-
-                return;
             });
 		}
 

@@ -127,8 +127,6 @@ namespace ControlSuiteApplication.UseCases
             {
                 _recordingDetails.CurrentRecordingState = RecordingState.NotInRecording;
             }
-
-            return;
         }
 
         public StartRecordingAction(
