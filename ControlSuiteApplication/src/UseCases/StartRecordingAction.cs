@@ -22,7 +22,7 @@ namespace ControlSuiteApplication.UseCases
 	{
 		IDevice _device;
 		IDeviceStatusService _deviceStatusService;
-		IRecordingMetadataService _recordingFileService;
+		IRecordingMetadataService _recordingMetadataService;
 		IWorkingDirectoryService _workingDirectoryService;
 		IOutputDirectoryService _outputDirectoryService;
 		IRecordingDetails _recordingDetails;
@@ -69,8 +69,8 @@ namespace ControlSuiteApplication.UseCases
 
                     // Metadata and header must be filled in before the working directory is
                     // created, since creation takes these recording details.
-                    _recordingFileService.PopulateRecordingDetails(_device.DeviceSettings, _recordingDetails, recordingDetailsBuilder);
-                    _recordingFileService.PopulateVcaxHeader(_device.FirmwareVersion, _device.DeviceSettings, _recordingDetails, vcaxHeaderBuilder);
+                    _recordingMetadataService.PopulateRecordingDetails(_device.DeviceSettings, _recordingDetails, recordingDetailsBuilder);
+                    _recordingMetadataService.PopulateVcaxHeader(_device.FirmwareVersion, _device.DeviceSettings, _recordingDetails, vcaxHeaderBuilder);
 
                     _workingDirectoryService.CreateNewRecordingWorkingDirectory(_recordingDetails, _device.DeviceSettings);
 
@@ -132,7 +132,7 @@ namespace ControlSuiteApplication.UseCases
         public StartRecordingAction(
 			IDevice device,
 			IDeviceStatusService deviceStatusService,
-			IRecordingMetadataService recordingFileService,
+			IRecordingMetadataService recordingMetadataService,
 			IOutputDirectoryService outputDirectoryService,
 			IWorkingDirectoryService workingDirectoryService,
 			IRecordingDetails recordingDetails,
@@ -144,7 +144,7 @@ namespace ControlSuiteApplication.UseCases
 		{
 			_logger = logger;
 
-			_recordingFileService = recordingFileService;
+			_recordingMetadataService = recordingMetadataService;
 			_device = device;
 			_deviceStatusService = deviceStatusService;
 			_outputDirectoryService = outputDirectoryService;

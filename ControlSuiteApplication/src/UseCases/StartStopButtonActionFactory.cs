@@ -17,7 +17,7 @@ public class StartStopButtonActionFactory : IStartStopButtonActionFactory
 {
 	IDevice _device;
 	IDeviceStatusService _deviceStatusService;
-	IRecordingMetadataService _recordingFileService;
+	IRecordingMetadataService _recordingMetadataService;
 	IWorkingDirectoryService _workingDirectoryService;
 	IOutputDirectoryService _outputDirectoryService;
 	IRecordingDetails _recordingDetails;
@@ -42,7 +42,7 @@ public class StartStopButtonActionFactory : IStartStopButtonActionFactory
 	public StartStopButtonActionFactory(
 		IDevice device,
 		IDeviceStatusService deviceStatusService,
-		IRecordingMetadataService recordingFileService,
+		IRecordingMetadataService recordingMetadataService,
 		IWorkingDirectoryService workingDirectoryService,
 		IOutputDirectoryService outputDirectoryService,
 		IRecordingDetails recordingDetails,
@@ -65,7 +65,7 @@ public class StartStopButtonActionFactory : IStartStopButtonActionFactory
 		_recordingTransitionLock = recordingTransitionLock;
 
 		_device = device;
-		_recordingFileService = recordingFileService;
+		_recordingMetadataService = recordingMetadataService;
 		_recordingDetails = recordingDetails;
 		_writeSamplesService = writeSamplesService;
 		_traceAnalysisTaskService = traceAnalysisTaskService;
@@ -82,7 +82,7 @@ public class StartStopButtonActionFactory : IStartStopButtonActionFactory
 		return new StartRecordingAction(
 			_device,
 			_deviceStatusService,
-			_recordingFileService,
+			_recordingMetadataService,
 			_outputDirectoryService,
 			_workingDirectoryService,
 			_recordingDetails,
