@@ -114,9 +114,9 @@ namespace ControlSuiteApplication.UseCases
                         // needed; if that stop throws, the state stays StartingRecording.
                         _recordingDetails.CurrentRecordingState = RecordingState.NotInRecording;
                     }
-                    catch(Exception ex2)
+                    catch(Exception recoveryEx)
                     {
-                        _logger.LogError(ex2, "Error occurred while recovering from the failed recording start.");
+                        _logger.LogError(recoveryEx, "Error occurred while recovering from the failed recording start.");
                     }
 
                     throw;
