@@ -88,7 +88,7 @@ namespace ControlSuiteApplication.UseCases
             {
                 _logger.LogError(e, "Error occurred while cancelling recording.");
                 // Rethrown so the command's error stream sees the failure; the state stays
-                // CancellingRecording in that case.
+                // Cancelling in that case.
                 throw;
             }
         }
